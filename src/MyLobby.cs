@@ -1,0 +1,19 @@
+using UnityEngine;
+/// <summary>
+/// Empty component; it has no behaviour.
+/// </summary>
+public class MyLobby : MonoBehaviour
+{
+
+    // Use this for initialization
+    void Start()
+    {
+
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+
+    }
+}
