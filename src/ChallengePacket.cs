@@ -11,6 +11,10 @@ public class ChallengePacket : SerializablePacket
     public string UserTo;
     public bool ChallengeResponse;
     public string LobbyName;
+    public int HoleIndex;
+    public bool IsRandom;
+    public int MapIndex;
+    public int PocetJamiek;
 
     /// <summary>
     /// Initialized packet with specified values
@@ -36,6 +40,10 @@ public class ChallengePacket : SerializablePacket
         UserTo = reader.ReadString();
         ChallengeResponse = reader.ReadBoolean();
         LobbyName = reader.ReadString();
+        HoleIndex = reader.ReadInt32();
+        IsRandom = reader.ReadBoolean();
+        MapIndex = reader.ReadInt32();
+        PocetJamiek = reader.ReadInt32();
     }
 
     public override void ToBinaryWriter(EndianBinaryWriter writer)
@@ -44,5 +52,9 @@ public class ChallengePacket : SerializablePacket
         writer.Write(UserTo);
         writer.Write(ChallengeResponse);
         writer.Write(LobbyName);
+        writer.Write(HoleIndex);
+        writer.Write(IsRandom);
+        writer.Write(MapIndex);
+        writer.Write(PocetJamiek);
     }
 }

@@ -71,7 +71,7 @@ public class LobbyPanelManager : MonoBehaviour
                     go.GetComponent<Button>().onClick.Invoke();
                     return;
                 }
-                if (Menu3DButton.currentPanel == MenuPanel.ButtonPanel)
+                if (Menu3DButton.currentPanel == Menu3DButton.Panel.MainMenu)
                     ReklamySkript.instance.ZobrazInterstitial();
                 Kamera3DMenu.instance.NasapatHWButtonom();
             }

@@ -39,7 +39,7 @@ public class OnEnableMainPanel : MonoBehaviour
     {
         if (Input.GetKeyDown(KeyCode.Escape))
         {
-            if (Menu3DButton.currentPanel == Menu3DButton.MenuPanel.Main)
+            if (Menu3DButton.currentPanel == Menu3DButton.Panel.MainMenu)
             {
                 ReklamySkript.instance.ZobrazInterstitial();
             }

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// The local player's object, set by PlayerNetworkSetup.
+public static class PlayerReferences
+{
+    public static GameObject localPlayer;
+}
