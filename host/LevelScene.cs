@@ -133,7 +133,7 @@ public static partial class Scenes
     // One course: map m, hole h. Ball start, hole, fruits, axe, cage, scene camera and the network manager.
     static void BuildLevel(int map, int hole)
     {
-        var course = B.Go("Course");
+        var course = B.Go("Level" + map + "_Hole" + hole);
         var t = course.transform;
         var floor = t.Go("Draha");
         floor.tag = "Draha";
@@ -143,7 +143,7 @@ public static partial class Scenes
         start.transform.position = new Vector3(0, 1, -30);
         var h = t.Go("Hole");
         h.tag = "Hole";
-        h.transform.position = new Vector3(0, 0, 30);
+        h.transform.position = new Vector3(map * 5, 0, 10 + hole);
         h.AddComponent<SphereCollider>().isTrigger = true;
         var fx = t.Holder();
         for (int i = 0; i < 3; i++)

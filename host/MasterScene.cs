@@ -9,8 +9,9 @@ public static partial class Scenes
 
     // The master scene: the framework's server with the game's modules and the operator's start panel.
     // Kept across scene loads, so a client in the same process can load its own scenes; presses start.
-    public static GameObject BuildMaster(int port = 5000)
+    public static GameObject BuildMaster()
     {
+        int port = Port;
         var root = B.Go("MasterServer");
         var t = root.transform;
         MasterServer = root.AddComponent<MasterServerBehaviour>();

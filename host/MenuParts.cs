@@ -69,9 +69,9 @@ public static partial class Scenes
         d.Button1 = t.Btn("Button1");
         d.Button2 = t.Btn("Button2");
         d.Button3 = t.Btn("Button3");
-        d.Button1Text = d.Button1.GetComponentInChildren<Text>();
-        d.Button2Text = d.Button2.GetComponentInChildren<Text>();
-        d.Button3Text = d.Button3.GetComponentInChildren<Text>();
+        d.Button1Text = d.Button1.GetComponentInChildren<Text>(true);
+        d.Button2Text = d.Button2.GetComponentInChildren<Text>(true);
+        d.Button3Text = d.Button3.GetComponentInChildren<Text>(true);
         d.CloseButton = t.Btn("CloseButton");
         return d;
     }

@@ -9,6 +9,8 @@ public static partial class Scenes
 {
     public const string Menu = "NewMenu", Connection = "Connection";
     public static GameObject MenuRoot, MenuCanvas;
+    // The master's port on this machine (tests take a free one).
+    public static int Port = 5000;
 
     public static void RegisterAll()
     {
@@ -84,6 +86,7 @@ public static partial class Scenes
         // --- the 3D menu: kept with the controller (DontDestroyOnLoad), camera hidden in game ---
         var root = MenuRoot = B.Go("MSFClientController");
         var c = root.AddComponent<MSFClientController>();
+        c.ServerPort = Port;
         var r = root.transform;
         var prefabs = r.Holder();
 

@@ -238,6 +238,7 @@ public class FriendsModule : ServerModuleBehaviour {
             // Let him know that the challenge was declined
             IMessage challengeMessage = Msf.Create.Message((short)MessageCodeMsf.ChallengeFailed, packet.UserTo);
             authModule.GetLoggedInUser(packet.UserFrom).Peer.SendMessage(challengeMessage, DeliveryMethod.ReliableSequenced);
+            message.Respond(ResponseStatus.Success);
         }
         else
         {
