@@ -33,6 +33,9 @@ public static class GamePrefabs
         var bm = g.gameObject.AddComponent<ButtonManagerScript>();
         g.scoreBoardRef = bm.ScoreBoard = t.Go("ScoreBoard", false);
         g.gameObject.AddComponent<References>().playersScoreBoardParentRef = g.scoreBoardRef.transform.Go("Rows");
+        // The par row (LevelPairs): a label cell, then 18 holes and the total, each cell with a Text child.
+        var par = g.scoreBoardRef.transform.Add<LevelPairs>("ParRow").transform;
+        for (int i = 0; i < 20; i++) par.Go(i == 0 ? "Label" : "Par" + i).transform.Txt("Text", i == 0 ? "Par" : "");
         bm.disconnectBtn = t.Btn("DisconnectButton");
         bm.restartBtn = t.Btn("RestartButton");
         g.holeTextRef = t.Txt("HoleText");
@@ -59,6 +62,13 @@ public static class GamePrefabs
         g.starsEndParentRef = stars.transform.Go("Stars").transform;
         for (int i = 0; i < 3; i++) g.starsEndParentRef.Img("Star" + i);
         g.mainMenuEndStarsButtonRef = stars.transform.Btn("MainMenuButton");
+        // the fruit won: icons (a root each, FruitController on its child) fly into the basket
+        var fa = stars.transform.Add<FruitsAnimationController>("FruitsAnimation");
+        fa.text = fa.transform.Txt("Text");
+        fa.text.gameObject.AddComponent<Animation>();
+        fa.kosik = fa.transform.Go("Kosik");
+        fa.fruits = new[] { fa.transform.Holder().Go("Fruit") };
+        fa.fruits[0].transform.Add<FruitController>("Icon");
         // Par messages: vypisy[strokes - par + 2], [5] hole in one, [6] out of strokes; each under a hidden parent.
         var vypisy = t.Go("Vypisy", false).transform;
         var names = new[] { "Eagle", "Birdie", "Par", "Bogey", "DoubleBogey", "HoleInOne", "MaxStrokes" };
@@ -97,6 +107,9 @@ public static class GamePrefabs
         p.AddComponent<PlayerSyncPosition>();
         t.Add<AudioSource>("Audio");
         var sound = p.AddComponent<SoundManager>();
+        sound.swingSound = new[] { Resources.Load<AudioClip>("sounds/swing") };
+        sound.holeHitSound = new[] { Resources.Load<AudioClip>("sounds/hole") };
+        sound.collisionHitSound = new[] { Resources.Load<AudioClip>("sounds/collision") };
         var refs = p.AddComponent<ControlsRef>();
         stats.playerNameText = t.Add<TextMesh>("Name");
         stats.playerScoreBoardPrefab = ScoreRow(prefabs);
@@ -120,6 +133,7 @@ public static class GamePrefabs
         controls.AddComponent<LineRenderer>();
         var click = controls.AddComponent<ClickRenderLineScript>();
         setup.thisCamera = t.Go("Camera", false);
+        setup.thisCamera.transform.localPosition = new Vector3(0, 8, -15); // behind and above the ball
         setup.thisCamera.AddComponent<Camera>();
         var follow = setup.thisCamera.AddComponent<CameraFollow>();
         follow.clickScript = click;
@@ -153,6 +167,8 @@ public static partial class Scenes
             f.transform.position = new Vector3(i * 5 - 5, 0.5f, 0);
             f.gameObject.AddComponent<SphereCollider>().isTrigger = true;
             f.partiklac = fx.Go("Particles" + i);
+            f.partiklac.AddComponent<ParticleSystem>();
+            f.partiklac.AddComponent<AutoDestroyParticleSystem>();
             f.zvuk = fx.Go("Sound" + i);
             f.zvuk.AddComponent<AudioSource>();
         }

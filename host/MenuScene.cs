@@ -57,6 +57,9 @@ public static partial class Scenes
             stars.plnaHviezda = full;
             stars.prazdnaHviezda = empty;
             for (int s = 0; s < 3; s++) stars.transform.Img("Star" + s);
+            int n = i; // a hole: start there, 1 hole; "ALL": from hole 1, 18 holes
+            h.gameObject.AddComponent<Button>().onClick.AddListener(() => { MapManager.singleton.SetStartHole(n < 19 ? n : 1);
+                MapManager.singleton.SetPocetJamiek(n < 19 ? 1 : 18); HoleButtonOnEnable.HBOE.CustomOnEnable(); });
         }
         return picker;
     }
@@ -123,6 +126,7 @@ public static partial class Scenes
         Btn3D(buttons, "Play", b => b.playButton = true);
         Btn3D(buttons, "Settings", b => b.settingsButton = true);
         Btn3D(buttons, "Shop", b => b.menuToShop = true);
+        Btn3D(buttons, "ShopBack", b => b.OnClick.AddListener(b.ShopBackClick));
         Btn3D(buttons, "Highscores", b => b.menuToHs = true);
         Btn3D(buttons, "PlayBack", b => b.playToMenu = true);
         Btn3D(buttons, "SettingsBack", b => b.settingsToMenu = true);
@@ -132,6 +136,7 @@ public static partial class Scenes
         var duel = Btn3D(buttons, "Duel", b => b.playToDuel = true);
         var servers = Btn3D(buttons, "Servers", b => b.playToServers = true);
         Btn3D(buttons, "ServersBack", b => b.serversToPlay = true);
+        Btn3D(buttons, "DuelBack", b => b.OnClick.AddListener(b.OnBackDuelClick));
         Btn3D(buttons, "QuitBack", b => b.quitToMenu = true);
         Btn3D(buttons, "Exit", b => b.exitGame = true);
         c.onlineButtons = new[] { duel, servers };
@@ -195,7 +200,11 @@ public static partial class Scenes
         maps.panelManager = lpm;
         maps.mapPanel = maps.transform.Go("MapPanel", false);
         maps.mapParent = maps.mapPanel.transform.Go("Window").transform;
-        for (int m = 0; m < LevelPairs.levelPairs.GetLength(0); m++) maps.mapParent.Img("Map" + m);
+        for (int m = 0; m < LevelPairs.levelPairs.GetLength(0); m++)
+        {
+            var img = maps.mapParent.Img("Map" + m); int n = m;
+            img.gameObject.AddComponent<Button>().onClick.AddListener(() => { maps.OnMapClickIndex(n); maps.OnMapClickSprite(img); });
+        }
         var main = ui.Add<OnEnableMainPanel>("Panels");
         main.reward = reward;
         lpm.panels = main.gameObject;
@@ -203,6 +212,8 @@ public static partial class Scenes
 
         maps.lobbyImg = mt.Img("LobbyMapImg");
         maps.mapButtonImg = new[] { mt.Img("MapButtonDuel"), mt.Img("MapButtonCreate") };
+        foreach (var mb in maps.mapButtonImg) mb.gameObject.AddComponent<Button>().onClick.AddListener(() => maps.ShowMapPanel(true));
+        mt.Btn("LeaderboardButton", main.ZobrazLeaderboard);
         var full = B.Sp("fullStar");
         var empty = B.Sp("emptyStar");
         maps.holePickersParent = new[] { HolePicker(mt, "HolesTraining", full, empty), HolePicker(mt, "HolesCreate", full, empty) };
@@ -310,12 +321,15 @@ public static partial class Scenes
         var settings = mt.Go("Settings").transform;
         var sens = settings.Add<CameraSensitivityControl>("Sensitivity");
         sens.slider = sens.transform.Add<Slider>("Slider");
+        sens.slider.minValue = 1;
+        sens.slider.maxValue = 100;
         sens.valueText = sens.transform.Txt("Value");
         sens.slider.onValueChanged.AddListener(sens.OnSensitivityChanged);
         var mute = settings.Add<SoundMute>("SoundMute");
         mute.buttonImage = mute.gameObject.AddComponent<Image>();
         mute.mutedSprite = B.Sp("muted");
         mute.unMutedSprite = B.Sp("unmuted");
+        mute.gameObject.AddComponent<Button>().onClick.AddListener(mute.MuteSoundClick);
         var sh = settings.Add<SliderHandler>("Quality");
         sh.slider = sh.transform.Add<Slider>("Slider");
         sh.valueText = sh.transform.Txt("Value");

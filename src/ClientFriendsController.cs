@@ -256,13 +256,13 @@ public class ClientFriendsController : MonoBehaviour {
         if (friend.Status != FriendStatus.Offline) onlineCount += 1;
 
         // When this user is already in the joined lobby, their lobby seat's add-friend button is
-        // disabled. This relies on each seat being a child of the panel named exactly after the
+        // disabled. Each member's model sits in a seat under the panel, named exactly after the
         // username.
         if (Msf.Client.Lobbies.LastJoinedLobby != null && !Msf.Client.Lobbies.LastJoinedLobby.HasLeft) {
             var lobby = Msf.Client.Lobbies.LastJoinedLobby;
             if (lobby.Members.ContainsKey(friend.Username)) {
                 if (lobbyPanel == null) lobbyPanel = GameObject.Find("Podstavce").transform;
-                lobbyPanel.Find(friend.Username).GetComponent<LobbyPlayer>().addFriendButton.SetInteractable(false);
+                LobbySeat(friend.Username).addFriendButton.SetInteractable(false);
             }
         }
 
@@ -287,11 +287,16 @@ public class ClientFriendsController : MonoBehaviour {
                 if (lobbyPanel == null) lobbyPanel = GameObject.Find("Podstavce").transform;
                 // The mirror of AddFriend: a removed friend who is still in the lobby can be added
                 // again.
-                lobbyPanel.Find(name).GetComponent<LobbyPlayer>().addFriendButton.SetInteractable(true);
+                LobbySeat(name).addFriendButton.SetInteractable(true);
             }
         }
 
         SetOnlineText();
+    }
+
+    private LobbyPlayer LobbySeat(string username) {
+        foreach (Transform seat in lobbyPanel) if (seat.Find(username) != null) return seat.Find(username).GetComponent<LobbyPlayer>();
+        return null;
     }
 
     private void SetOnlineText() {

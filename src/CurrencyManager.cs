@@ -21,7 +21,7 @@ public class CurrencyManager : MonoBehaviour
 
     void Awake()
     {
-        instance = this;
+        if (!instance) instance = this; // the copy in a menu scene loaded again goes with its canvas
         Ukaz();
     }
 

@@ -15,6 +15,7 @@ public class CustomMatchmaker : ServerModuleBehaviour
     /// </summary>
     public int pocetEdicii = 1;
     public AuthModule authModule;
+    private LobbiesModule lobbiesModule;
 
     private readonly Dictionary<string, List<IUserExtension>> queues = new Dictionary<string, List<IUserExtension>>
     {
@@ -34,6 +35,25 @@ public class CustomMatchmaker : ServerModuleBehaviour
         authModule.LoggedOut += LeaveQueues;
         server.SetHandler((short)MessageCodeMsf.JoinQueue, HandleJoinQueue);
         server.SetHandler((short)MessageCodeMsf.LeaveQueue, HandleLeaveQueue);
+        lobbiesModule = FindObjectOfType<LobbiesModule>();
+        lobbiesModule.RegisterFactory(LobbyFactories.CLASSIC_LOBBY, LobbyFactories.Classic);
+        server.SetHandler((short)MessageCodeMsf.KickMemberFromLobby, HandleKickMember);
+    }
+
+    // Only the lobby's master may kick; the kick message goes out while the member still has a seat.
+    private void HandleKickMember(IIncommingMessage message)
+    {
+        var packet = message.Deserialize(new LobbyKickMemberPacket());
+        var user = message.Peer.GetExtension<IUserExtension>();
+        if (!lobbiesModule.Lobbies.TryGetValue(packet.LobbyID, out var lobby) || user == null || lobby.GameMaster?.Username != user.Username
+            || !lobby.Members.TryGetValue(packet.MemberName, out var member))
+        {
+            message.Respond("Only the lobby master can kick a member of the lobby", ResponseStatus.Failed);
+            return;
+        }
+        ((CustomBaseLobby)lobby).OnMemberKick(packet);
+        lobby.RemovePlayer(member.Peer);
+        message.Respond(ResponseStatus.Success);
     }
 
     private void HandleJoinQueue(IIncommingMessage message)
@@ -67,6 +87,14 @@ public class CustomMatchmaker : ServerModuleBehaviour
 
     public void StartChallenge(ChallengePacket packet, IUserExtension from, IUserExtension to)
     {
+        // Next frame, as a spawned server would come: FriendsModule answers the accept first, so the
+        // accepting client opens its wait (MSFClientController.StartChallenge) before the match details.
+        StartCoroutine(StartChallengeNextFrame(packet, from, to));
+    }
+
+    private System.Collections.IEnumerator StartChallengeNextFrame(ChallengePacket packet, IUserExtension from, IUserExtension to)
+    {
+        yield return null;
         StartMatch(new List<IUserExtension> { from, to }, MatchType.Challenge, packet.PocetJamiek,
             $"map {packet.MapIndex}, start hole {packet.HoleIndex}, random {packet.IsRandom}");
     }

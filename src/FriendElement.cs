@@ -131,7 +131,7 @@ public class FriendElement : MonoBehaviour
             // Scanning starts one slot past this row, unless it is already the last one.
             index = (index + 1) != parent.childCount ? index + 1 : index;
             for (; index < parent.childCount && (int)parent.GetChild(index).GetComponent<FriendElement>().status > (int)actualStatus; index++) ;
-            for (; index < parent.childCount && parent.GetChild(index).GetComponent<FriendElement>().username.CompareTo(username) < 0; index++) ;
+            for (; index < parent.childCount && parent.GetChild(index).GetComponent<FriendElement>().status == actualStatus && parent.GetChild(index).GetComponent<FriendElement>().username.CompareTo(username) < 0; index++) ;
             // Steps back one, because this row's own removal shifts the later siblings down by
             // one.
             index--;
@@ -144,7 +144,7 @@ public class FriendElement : MonoBehaviour
             Transform parent = transform.parent;
 
             index = (index != 0) ? index - 1 : index;
-            for (; index >= 0 && parent.GetChild(index).GetComponent<FriendElement>().username.CompareTo(username) > 0; index--) ;
+            for (; index >= 0 && parent.GetChild(index).GetComponent<FriendElement>().status == actualStatus && parent.GetChild(index).GetComponent<FriendElement>().username.CompareTo(username) > 0; index--) ;
             // Each backward loop stops one slot before the target, so the index is moved forward
             // again.
             index++;
@@ -158,7 +158,7 @@ public class FriendElement : MonoBehaviour
             // The status value rose, so the row moves toward the front, past rows with a lower
             // status and then past names that sort later.
             for (; index >= 0 && (int)parent.GetChild(index).GetComponent<FriendElement>().status < (int)actualStatus; index--) ;
-            for (; index >= 0 && parent.GetChild(index).GetComponent<FriendElement>().username.CompareTo(username) > 0; index--) ;
+            for (; index >= 0 && parent.GetChild(index).GetComponent<FriendElement>().status == actualStatus && parent.GetChild(index).GetComponent<FriendElement>().username.CompareTo(username) > 0; index--) ;
             index++;
         }
 

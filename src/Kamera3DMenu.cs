@@ -37,16 +37,14 @@ public class Kamera3DMenu : MonoBehaviour
     public void NasapatHWButtonom()
     {
         Debug.Log("voalnie metody hw button");
-        // Duel and Lobby are handed to their own handlers. The chain below then runs too, against
-        // whatever currentPanel is after that call.
+        // Duel and Lobby are handed to their own handlers, which go back to the play menu.
         if (Menu3DButton.currentPanel == Menu3DButton.Panel.Duel)
         {
             MSFClientController.singleton.OnBackButtonDuelClick();
         }
         else if (Menu3DButton.currentPanel == Menu3DButton.Panel.Lobby)
             LobbyPlayerList.singleton.OnBackClick();
-
-        if (Menu3DButton.currentPanel == Menu3DButton.Panel.PlayMenu)
+        else if (Menu3DButton.currentPanel == Menu3DButton.Panel.PlayMenu)
         {
             Kamera3DMenu.instance.PlayToMenu();
             Menu3DButton.currentPanel = Menu3DButton.Panel.MainMenu;

@@ -329,10 +329,11 @@ public class MSFClientController : MonoBehaviour
 
         LobbyInfo.SetPreferences();
 
-        // Match details and rating updates are accepted only after login. SetHandler replaces any
+        // Match details, rating updates and lobby kicks are accepted only after login. SetHandler replaces any
         // earlier handler, so repeated logins do not stack handlers.
         Msf.Client.Connection.SetHandler(MsfMessageTypes.GameServerMatchDetails, OnGameServerMatchDetails);
         Msf.Client.Connection.SetHandler(MsfMessageTypes.EloRatingUpdated, OnEloRatingUpdated);
+        Msf.Client.Connection.SetHandler(MsfMessageTypes.MemberKicked, m => LobbyPlayerList.singleton.KickPlayer(m.Deserialize(new LobbyKickMemberPacket()).MemberName));
 
         Dictionary<string,string> properties = Msf.Client.Auth.AccountInfo.Properties;
         // int.Parse throws if any of these properties is missing or not numeric, which stops the

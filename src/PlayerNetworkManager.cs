@@ -132,11 +132,10 @@ public class PlayerNetworkManager : NetworkBehaviour
     {
         if (!isLocalPlayer) return;
         var s = playerNetworkStats;
-        int udery = 0, ovocie = 0, par = 0;
+        int udery = 0, ovocie = s.totalScore[18], par = 0;
         for (var i = 0; i < 18; i++)
         {
             udery += Mathf.Abs(s.totalStrokes[i]);
-            ovocie += s.totalScore[i];
             if (s.totalStrokes[i] != 0) par += LevelPairs.levelPairs[s.currentLevel, i];
         }
         var trening = RoundManager.singleton != null && RoundManager.singleton.matchType == MatchType.Training;

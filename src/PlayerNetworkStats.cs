@@ -93,10 +93,7 @@ public partial class PlayerNetworkStats : NetworkBehaviour
     }
     private void ResetStrokesOnActualLevel()
     {
-        totalStrokes[actualHoleIndex] = 0;
-        totalStrokes[18] = 0;
-        CmdUpdateStrokeOnIndex(actualHoleIndex, totalStrokes[actualHoleIndex]);
-        CmdUpdateStrokeOnIndex(18, totalStrokes[18]);
+        CmdUpdateStrokeOnIndex(actualHoleIndex, 0); // the total keeps the other holes
         UpdateActualStrokeText(totalStrokes[actualHoleIndex].ToString());
         playerScoreBoard.GetComponent<ScoreBoardReferences>().holesParentTransform.GetChild(actualHoleIndex).GetChild(0)
             .GetComponent<Text>().text = totalStrokes[actualHoleIndex].ToString();
@@ -175,7 +172,7 @@ public partial class PlayerNetworkStats : NetworkBehaviour
             value = -(RoundManager.singleton.maxStrokesPerRound + 1);
         }
         else
-            totalStrokes[18] += value - totalStrokes[index];
+            totalStrokes[18] += value - Mathf.Abs(totalStrokes[index]); // the stroke limit is kept negative
 
         totalStrokes[index] = value;
         UpdateScoreboardHolesOnServer(index);
@@ -256,16 +253,12 @@ public partial class PlayerNetworkStats : NetworkBehaviour
     public void FruitHited()
     {
         if (!isLocalPlayer) return;
-        totalScore[actualHoleIndex] += 40;
-        CmdUpdateScoreOnActualLevel(totalScore[actualHoleIndex]);
+        CmdUpdateScoreOnActualLevel(totalScore[actualHoleIndex] + 40);
     }
     
     private void ResetFruitsOnActualLevel()
     {
-        totalScore[actualHoleIndex] = 0;
-        totalScore[18] = 0;
-        CmdUpdateScoreOnActualLevel(0);
-        CmdUpdateScoreOnIndex(18, 0);
+        CmdUpdateScoreOnActualLevel(0); // the total keeps the other holes
         playerScoreBoard.GetComponent<ScoreBoardReferences>().scoreParentTransform.GetChild(actualHoleIndex).GetChild(0)
             .GetComponent<Text>().text = totalScore[actualHoleIndex].ToString();
     }
@@ -419,7 +412,7 @@ public partial class PlayerNetworkStats : NetworkBehaviour
     {
         StopCoroutine("WaitForStrokeEnd");
         var vypis = totalStrokes[actualHoleIndex] - LevelPairs.levelPairs[currentLevel, actualHoleIndex];
-        if (Mathf.Abs(vypis) > 2) return;
+        if (Mathf.Abs(vypis) > 2 && totalStrokes[actualHoleIndex] != 1) return;
         GameObject go;
         if (totalStrokes[actualHoleIndex] != 1)
             go = GUIReferences.vypisy[vypis + 2];

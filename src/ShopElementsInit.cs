@@ -27,9 +27,8 @@ public class ShopElementsInit : MonoBehaviour {
         {
             Debug.LogError("Shop element name on " + gameObject.name + " is EMPTY");
         }
-        // Once both a current ball and a current trail exist, later items skip setup, including
-        // their cost text and state.
-        if (currentBall != null && currentTrail != null)
+        // The items of a shop loaded again with the menu scene (a copy ShopManager destroys) skip setup.
+        if (GetComponentInParent<ShopManager>() != ShopManager.singleton)
             return;
         costText.text = cost.ToString();
         if (!PlayerPrefs.HasKey(stringName))

@@ -13,7 +13,7 @@ public class StatisticsManager : MonoBehaviour
 
     void Awake()
     {
-        instance = this;
+        if (!instance) instance = this; // the copy in a menu scene loaded again goes with its parent
     }
 
     public void ZapnutiePanela()

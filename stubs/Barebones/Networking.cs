@@ -216,7 +216,8 @@ namespace Barebones.Networking
         void SendMessage(short opCode, ISerializablePacket packet, ResponseCallback callback);
     }
 
-    /// The client connection (master or game server). Connect is asynchronous; a failed attempt raises nothing, the caller retries.
+    /// The client connection (master or game server). Connect is asynchronous; a failed attempt raises nothing, the caller retries;
+    /// on a connection that is already open it raises Connected again (the client's go-online button after offline play).
     public class ClientSocketUnet : IClientSocket
     {
         readonly Dictionary<short, IPacketHandler> handlers = new Dictionary<short, IPacketHandler>();
@@ -229,7 +230,8 @@ namespace Barebones.Networking
 
         public IClientSocket Connect(string ip, int port)
         {
-            if (IsConnecting || IsConnected) return this;
+            if (IsConnected) { EngineLoop.Post(() => { if (IsConnected) Connected?.Invoke(); }); return this; }
+            if (IsConnecting) return this;
             IsConnecting = true;
             int my = ++attempt;
             var tcp = new TcpClient();

@@ -1,0 +1,220 @@
+using System.Collections.Generic;
+using System.Linq;
+using Barebones.MasterServer;
+using Barebones.Networking;
+using UnityEngine;
+using Xunit;
+
+public class LobbyTests : GameTest, System.IDisposable
+{
+    public LobbyTests() { Forget("B6Ann", "B6Bob", "B6Cid"); }
+
+    // The create test's random setting and ball stay static: other tests start from the defaults.
+    void System.IDisposable.Dispose()
+    {
+        RandomToggle.random = false;
+        LobbyInfo.properties.Remove(LobbyInfo.BALL_INDEX_PROPERTY);
+        Dispose();
+    }
+
+    static LobbiesModule Lobbies => Object.FindObjectOfType<LobbiesModule>();
+    static DialogBoxUi Dialog => Object.FindObjectOfType<DialogBoxUi>();
+    static LobbyPlayerList Room => LobbyPlayerList.singleton;
+    static LobbyPlayer Seat(string name) => Room.playerList.GetComponentsInChildren<LobbyPlayer>().FirstOrDefault(p => p.name == name);
+
+    // The menu client creates a lobby through the create window.
+    static BaseLobby Create(string name)
+    {
+        ServerListUI.instance.OnCreateGameClick();
+        CreateServerUI.singleton.Name.text = name;
+        CreateServerUI.singleton.OnCreateClick();
+        Assert.True(Until(() => Room.JoinedLobby != null && Seat("B6Ann") != null), "created");
+        return Lobbies.Lobbies[Room.JoinedLobby.Id];
+    }
+
+    static MsfClient UserIn(string name, BaseLobby lobby)
+    {
+        var u = User(name);
+        bool done = false;
+        u.Lobbies.JoinLobby(lobby.Id, (l, e) => done = l != null);
+        Assert.True(Until(() => done && Seat(name) != null), "join " + name);
+        return u;
+    }
+
+    static void Click3D(string name) => GameObject.Find(name).GetComponent<Menu3DButton>().OnPointerClick(null);
+
+    [Fact]
+    public void CreateMakesAClassicLobbyAndSeatsTheCreator()
+    {
+        Master(); Client("B6Ann");
+        RandomToggle.random = true;
+        LobbyInfo.SetBallIndex(1);
+        var lobby = Create("B6 room");
+        Assert.IsType<CustomBaseLobby>(lobby);
+        Assert.Equal(6, lobby.MaxPlayers);
+        Assert.True(bool.Parse(lobby.Properties[CustomSpawner.IS_RANDOM]));
+        Assert.Equal("B6 room", Room.lobbyName.text);
+        Assert.Equal(255, ((Color32)Room.random.color).a);
+        var seat = Seat("B6Ann");
+        Assert.Equal(Room.playerList.GetChild(5), seat.transform.parent);
+        Assert.True(Until(() => seat.ballIndex == 1));
+        Assert.Equal(Color.red, seat.GetComponent<MeshRenderer>().material.color);
+    }
+
+    [Fact]
+    public void ClassicNamesAnUnnamedLobbyAndDefaultsRandomOnlyWhereUnset()
+    {
+        Master(); Client("B6Ann");
+        Create("");
+        Assert.Equal("Untitled Lobby", Room.lobbyName.text);
+        var bob = User("B6Bob");
+        JoinedLobby joined = null;
+        bob.Lobbies.CreateAndJoin(LobbyFactories.CLASSIC_LOBBY, new Dictionary<string, string>(), (l, e) => joined = l);
+        Assert.True(Until(() => joined != null));
+        Assert.Equal("Untitled Lobby", joined.LobbyName);
+        Assert.Equal("false", joined.Properties[CustomSpawner.IS_RANDOM]);
+    }
+
+    [Fact]
+    public void ServersButtonListsTheLobbies()
+    {
+        Master(); Client("B6Ann");
+        var list = ServerListUI.instance;
+        Click3D("Play"); Click3D("Servers");
+        Assert.Equal(Menu3DButton.Panel.Servers, Menu3DButton.currentPanel);
+        Assert.True(Until(() => list.NoServersText.activeSelf && !list.loading.activeSelf));
+        var bob = User("B6Bob");
+        bool made = false;
+        bob.Lobbies.CreateAndJoin("Classic", new Dictionary<string, string> { { MsfDictKeys.LobbyName, "B6 list" }, { CustomSpawner.LEVEL, "0" } }, (l, e) => made = l != null);
+        Assert.True(Until(() => made));
+        list.OnRefreshClick();
+        Assert.True(Until(() => list.serverList.childCount == 1 && !list.NoServersText.activeSelf));
+        var row = list.serverList.GetChild(0).GetComponent<ServerListItemUI>();
+        Assert.Equal("B6 list", row.Name.text);
+        Assert.Equal("1/6", row.Players.text);
+        Assert.Equal(LobbyPlayerList.disabledAlpha, ((Color32)row.RandomImg.color).a);
+        Assert.False(row.LockImage.activeSelf);
+    }
+
+    [Fact]
+    public void ServerListWithoutConnectionShowsItsDialog()
+    {
+        Master(); Client("B6Ann");
+        MasterServerBehaviour.StopServer();
+        Assert.True(Until(() => !Msf.Connection.IsConnected));
+        ServerListUI.instance.OnRefreshClick();
+        Assert.True(Logged("Dialog: No connection!"));
+    }
+
+    [Fact]
+    public void JoinButtonOfARowJoinsTheLobby()
+    {
+        Master(); Client("B6Ann");
+        var bob = User("B6Bob");
+        bool made = false;
+        bob.Lobbies.CreateAndJoin("Classic", new Dictionary<string, string> { { MsfDictKeys.LobbyName, "B6 join" } }, (l, e) => made = l != null);
+        Assert.True(Until(() => made));
+        ServerListUI.instance.OnRefreshClick();
+        Assert.True(Until(() => ServerListUI.instance.serverList.childCount == 1));
+        ServerListUI.instance.serverList.GetChild(0).GetComponent<ServerListItemUI>().JoinButton.onClick.Invoke();
+        Assert.True(Until(() => Seat("B6Ann") != null && Seat("B6Bob") != null && Menu3DButton.currentPanel == Menu3DButton.Panel.Lobby));
+        Assert.Equal("B6 join", Room.lobbyName.text);
+        Assert.True(Seat("B6Bob").masterIcon.activeSelf);
+        Assert.False(Seat("B6Ann").masterIcon.activeSelf);
+    }
+
+    [Fact]
+    public void JoinLeavesTheOldLobbyFirstAndAFailedJoinShowsTheError()
+    {
+        Master(); Client("B6Ann");
+        var first = Create("B6 first");
+        var bob = User("B6Bob");
+        JoinedLobby second = null;
+        bob.Lobbies.CreateAndJoin("Classic", new Dictionary<string, string>(), (l, e) => second = l);
+        Assert.True(Until(() => second != null));
+        MSFClientController.singleton.JoinLobby(second.Id, false);
+        Assert.True(Until(() => Lobbies.Lobbies[second.Id].Members.ContainsKey("B6Ann")));
+        Assert.False(Lobbies.Lobbies.ContainsKey(first.Id));
+        MSFClientController.singleton.JoinLobby(999, false);
+        Assert.True(Until(() => Dialog.IsOpen));
+        Assert.Equal("Lobby was not found", Dialog.Current.Message);
+    }
+
+    [Fact]
+    public void RoomShowsMembersReadinessBallsAndBackLeaves()
+    {
+        Master(); Client("B6Ann");
+        var lobby = Create("B6 room");
+        var bob = UserIn("B6Bob", lobby);
+        Assert.Equal(Room.playerList.GetChild(0), Seat("B6Bob").transform.parent);
+        bool set = false;
+        bob.Lobbies.SetMyProperties(new Dictionary<string, string> { { LobbyInfo.BALL_INDEX_PROPERTY, "1" } }, (ok, e) => set = ok);
+        Assert.True(Until(() => set && Seat("B6Bob").ballIndex == 1));
+        Assert.Equal(Color.red, Seat("B6Bob").GetComponent<MeshRenderer>().material.color);
+        Room.ReadyButton.onClick.Invoke();
+        Assert.True(Until(() => Room.ReadyButtonTick.gameObject.activeSelf));
+        Assert.Same(Seat("B6Ann").statusReady, Seat("B6Ann").statusIndicator.sprite);
+        bob.Lobbies.LastJoinedLobby.Leave();
+        Assert.True(Until(() => Seat("B6Bob") == null));
+        Assert.True(Until(() => Menu3DButton.currentPanel == Menu3DButton.Panel.Lobby));
+        Room.backButton.OnClick.Invoke();
+        Assert.True(Until(() => Menu3DButton.currentPanel == Menu3DButton.Panel.PlayMenu));
+        Assert.Empty(Lobbies.Lobbies);
+    }
+
+    [Fact]
+    public void LobbyMasterKicksAMember()
+    {
+        Master(); Client("B6Ann");
+        var lobby = Create("B6 kick");
+        var bob = UserIn("B6Bob", lobby);
+        string kicked = null;
+        bob.Connection.SetHandler(MsfMessageTypes.MemberKicked, m => kicked = m.Deserialize(new LobbyKickMemberPacket()).MemberName);
+        Seat("B6Bob").OnKickClick();
+        Assert.True(Until(() => kicked == "B6Bob" && Seat("B6Bob") == null));
+        Assert.False(lobby.Members.ContainsKey("B6Bob"));
+        Assert.False(Dialog.IsOpen);
+    }
+
+    [Fact]
+    public void KickedPlayerLeavesAndAKickByAnotherMemberIsRefused()
+    {
+        Master(); Client("B6Ann");
+        var bob = User("B6Bob");
+        JoinedLobby lobby = null;
+        bob.Lobbies.CreateAndJoin("Classic", new Dictionary<string, string>(), (l, e) => lobby = l);
+        Assert.True(Until(() => lobby != null));
+        MSFClientController.singleton.JoinLobby(lobby.Id, false);
+        Assert.True(Until(() => Seat("B6Bob") != null));
+        Seat("B6Bob").OnKickClick();
+        Assert.True(Until(() => Dialog.IsOpen));
+        Assert.Equal("Can't kick player B6Bob", Dialog.Current.Message);
+        Dialog.Close();
+        var (st, _) = Ask(bob, (short)MsfOpCodes.KickMemberFromLobby, new LobbyKickMemberPacket { LobbyID = lobby.Id, MemberName = "B6Ann" });
+        Assert.Equal(ResponseStatus.Success, st);
+        Assert.True(Until(() => Dialog.IsOpen && Room.JoinedLobby.HasLeft));
+        Assert.Equal("You have been kicked from lobby", Dialog.Current.Message);
+        Assert.Equal(new[] { "B6Bob" }, Lobbies.Lobbies[lobby.Id].Members.Keys);
+    }
+
+    [Fact]
+    public void GameStartsWhenEveryMemberIsReady()
+    {
+        Master(); Client("B6Ann");
+        MapManager.singleton.SetStartHole(2);
+        var lobby = Create("B6 start");
+        Room.ReadyButton.onClick.Invoke();
+        Assert.True(Until(() => Room.ReadyButtonTick.gameObject.activeSelf));
+        Assert.Equal(LobbyState.Preparations, lobby.State);
+        var bob = UserIn("B6Bob", lobby);
+        bob.Lobbies.LastJoinedLobby.SetReadyStatus(true);
+        Assert.True(Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Level0_Hole2"));
+        Assert.Equal(LobbyState.GameInProgress, lobby.State);
+        Assert.True(Until(() => State() == "ConnectedToGameServer"));
+        Assert.True(Until(() => Logged("user 'B6Ann', count: 0, status: InGame")));
+        string error = null;
+        User("B6Cid").Lobbies.JoinLobby(lobby.Id, (l, e) => error = e);
+        Assert.True(Until(() => error != null));
+        Assert.Equal("The game is already running", error);
+    }
+}
