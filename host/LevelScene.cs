@@ -138,6 +138,9 @@ public static class GamePrefabs
         var follow = setup.thisCamera.AddComponent<CameraFollow>();
         follow.clickScript = click;
         follow.ball = ball.transform;
+        controls.AddComponent<FollowTransform>().followedTransform = ball.transform; // the click area and aim line sit on the ball
+        t.Add<FollowTransformWithoutY>("Shadow").followedTransform = ball.transform; // on the ground under the ball
+        stats.playerNameText.gameObject.AddComponent<FollowTranformRotation>().followedTransform = setup.thisCamera.transform; // faces as the camera
         return p;
     }
 }
@@ -175,6 +178,9 @@ public static partial class Scenes
         var axe = t.Go("Axe");
         axe.tag = "Axe";
         axe.AddComponent<BoxCollider>().isTrigger = true;
+        axe.AddComponent<Animator>(); // it swings; only the server animates it
+        axe.AddComponent<AnimatorDestroyer>();
+        t.Add<RotateScript>("Windmill"); // a turning obstacle on its Rigidbody
         var cage = t.Add<BoxKlietka>("BoxKlietka");
         cage.gameObject.AddComponent<BoxCollider>().isTrigger = true;
         var sc = t.Add<SceneCameraScript>("SceneCamera");

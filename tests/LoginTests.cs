@@ -40,7 +40,10 @@ public class LoginTests : GameTest
         using (var db = new MySqlConnection("Server=127.0.0.1;Port=3306;Database=minigolf;User ID=minigolf;Password=minigolf"))
         {
             db.Open();
-            new MySqlCommand("UPDATE accounts SET total_games=4, won_games=1, elo1=1010, elo9=1020, elo18=1030 WHERE username='L3Cat'", db).ExecuteNonQuery();
+            var cmd = new MySqlCommand("UPDATE accounts SET total_games=@g, won_games=@w, elo1=@e1, elo9=@e9, elo18=@e18 WHERE username=@n", db);
+            foreach (var (k, v) in new (string, object)[] { ("@g", 4), ("@w", 1), ("@e1", 1010), ("@e9", 1020), ("@e18", 1030), ("@n", "L3Cat") })
+                cmd.Parameters.AddWithValue(k, v);
+            cmd.ExecuteNonQuery();
         }
         var s = Client("L3Cat").statsManager;
         Assert.False(s.panel.activeSelf);

@@ -184,13 +184,13 @@ public class QueueTests : GameTest
     public void MatchEndRatesHoleCountsEloWithK32AndDraws()
     {
         Start();
-        Db("UPDATE accounts SET elo9 = 1200, elo1 = 1100 WHERE username = 'Q7a'");
+        Db("UPDATE accounts SET elo9 = @p0, elo1 = @p1 WHERE username = @p2", 1200, 1100, "Q7a");
         Play(9).EndGame("Q7b");
         Assert.True(Until(() => c.statsManager.elo9Text.text == "1176"));
         Assert.Equal("0 (0%)", c.statsManager.wonText.text);
-        Assert.Equal(1024, Db("SELECT elo9 FROM accounts WHERE username = 'Q7b'"));
-        Assert.Equal(1, Db("SELECT won_games FROM accounts WHERE username = 'Q7b'"));
-        Assert.Equal(1000, Db("SELECT elo18 FROM accounts WHERE username = 'Q7b'"));
+        Assert.Equal(1024, Db("SELECT elo9 FROM accounts WHERE username = @p0", "Q7b"));
+        Assert.Equal(1, Db("SELECT won_games FROM accounts WHERE username = @p0", "Q7b"));
+        Assert.Equal(1000, Db("SELECT elo18 FROM accounts WHERE username = @p0", "Q7b"));
 
         Assert.True(Until(() => State() == "BetweenGames"));
         var server = Play(1);
@@ -199,8 +199,8 @@ public class QueueTests : GameTest
         server.EndGame(null);
         Assert.True(Until(() => c.statsManager.elo1Text.text == "1096"));
         Assert.Equal("2", c.statsManager.gamesText.text);
-        Assert.Equal(1004, Db("SELECT elo1 FROM accounts WHERE username = 'Q7b'"));
-        Assert.Equal(2, Db("SELECT total_games FROM accounts WHERE username = 'Q7b'"));
+        Assert.Equal(1004, Db("SELECT elo1 FROM accounts WHERE username = @p0", "Q7b"));
+        Assert.Equal(2, Db("SELECT total_games FROM accounts WHERE username = @p0", "Q7b"));
     }
 
     [Fact]

@@ -226,4 +226,37 @@ public class TrainingTests : GameTest
         Shot();
         Assert.Equal((1, 0), (Me.totalStrokes[0], Audio.playCount));
     }
+
+    [Fact]
+    public void BallHelpersFollowTurnMeasureTheSlopeAndSlow()
+    {
+        Menu();
+        Play();
+        var mill = Object.FindObjectOfType<RotateScript>().transform;
+        var (turned, shadow) = (mill.rotation, Me.transform.Find("Shadow"));
+        var y = shadow.position.y;
+        Ball.position = new Vector3(3, 2, 4);
+        EngineLoop.AdvanceClock(.25f); EngineLoop.Frame(); EngineLoop.Frame();
+        Assert.InRange(Quaternion.Angle(turned, mill.rotation), 10, 14); // 40 degrees a second
+        Assert.Equal((Ball.position, new Vector3(3, y, 4), Cam.transform.rotation), (ClickRenderLineScript.skript.transform.position, shadow.position, Me.playerNameText.transform.rotation));
+        Assert.True(Object.FindObjectOfType<AnimatorDestroyer>().GetComponent<Animator>()); // training is its own server
+        Assert.Equal((140f, CollisionDetectionMode.Continuous), (Ball.maxAngularVelocity, Ball.collisionDetectionMode));
+        // contacts: slope from the lowest point of a "Draha" contact; a slow ball on a flat track loses 30% a step
+        var slope = new Vector3(0, .866f, .5f); // 30 degrees
+        float Stay(string tag, float v, params Vector3[] normals)
+        {
+            Ball.velocity = new Vector3(0, 0, v);
+            Me.ball.SendMessage("OnCollisionStay", new Collision(Tagged(tag), normals.Select((n, i) => new ContactPoint(new Vector3(0, -i, 0), n)).ToArray()));
+            return Ball.velocity.z;
+        }
+        var angle = Me.ball.GetComponent<AngleCalculator>();
+        Assert.Equal(.28f, Stay("Draha", .4f, Vector3.up), 4);
+        Assert.Equal((.4f, 0f), (Stay("Axe", .4f, slope), angle.GetAngle())); // other tags: ignored
+        Assert.Equal((.4f, .52f * Mathf.Rad2Deg), (Stay("Draha", .4f, Vector3.up, slope), angle.GetAngle())); // too steep
+        Assert.Equal(.6f, Stay("Draha", .6f, Vector3.up)); // too fast
+        Shot();
+        Assert.Equal(.4f, Stay("Draha", .4f, Vector3.up)); // a second's pause after a shot
+        EngineLoop.AdvanceClock(1.1f); EngineLoop.Frame();
+        Assert.Equal(.28f, Stay("Draha", .4f, Vector3.up), 4);
+    }
 }
