@@ -1,7 +1,6 @@
 using BarebonesMOBA;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.UI;
 
 // The in-game templates: the GUI that the local player instantiates and the networked player.
 public static class GamePrefabs

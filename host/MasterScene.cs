@@ -1,6 +1,5 @@
 using Barebones.MasterServer;
 using UnityEngine;
-using UnityEngine.UI;
 
 public static partial class Scenes
 {

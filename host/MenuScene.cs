@@ -1,5 +1,4 @@
 using System;
-using Barebones.MasterServer;
 using Prototype.NetworkLobby;
 using UnityEngine;
 using UnityEngine.Events;
@@ -8,7 +7,7 @@ using UnityEngine.UI;
 public static partial class Scenes
 {
     public const string Menu = "NewMenu", Connection = "Connection";
-    public static GameObject MenuRoot, MenuCanvas;
+    public static GameObject MenuRoot;
     // The master's port on this machine (tests take a free one).
     public static int Port = 5000;
 
@@ -173,7 +172,7 @@ public static partial class Scenes
         lobby.userPrefab = seat.gameObject;
 
         // --- the 2D menu: one canvas kept across loads (MainCanvasScript) ---
-        var canvas = MenuCanvas = B.Go("MainCanvas");
+        var canvas = B.Go("MainCanvas");
         canvas.AddComponent<Canvas>();
         canvas.AddComponent<MainCanvasScript>();
         canvas.AddComponent<GraphicSettings>();

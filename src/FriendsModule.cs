@@ -585,6 +585,8 @@ public class FriendsModule : ServerModuleBehaviour {
     private void OnUserStatusChanged(IIncommingMessage message) {
 
       FriendPacket packet = message.Deserialize(new FriendPacket());
+      // Kept on the user, so friend lists asked for later show it
+      authModule.GetLoggedInUser(packet.Username).Status = packet.Status;
 
       // Getting list of this account's friends
       Database.GetFriends(packet.Username, (friends) => {

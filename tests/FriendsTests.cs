@@ -199,6 +199,10 @@ public class FriendsTests : GameTest
         MSFClientController.singleton.ChangeStatus(FriendStatus.InGame);
         Assert.True(Until(() => got.Count == 1));
         Assert.Equal("ChangeUserStatus:" + Ann + ",InGame", got[0]);
+        List<FriendPacket> list = null;
+        zed.Connection.SendMessage(MessageHelper.Create((short)MessageCodeMsf.GetFriends, Zed), (st, r) => list = new List<FriendPacket>().FromBytes(r.AsBytes()));
+        Assert.True(Until(() => list != null));
+        Assert.Equal(FriendStatus.InGame, list.Single(f => f.Username == Ann).Status);
     }
 
     [Fact]

@@ -61,7 +61,7 @@ namespace Barebones.MasterServer
         }
     }
 
-    public enum LobbyState { Preparations, GameInProgress, GameOver }
+    public enum LobbyState { Preparations, GameInProgress }
 
     public interface ILobbyListener
     {
@@ -70,11 +70,9 @@ namespace Barebones.MasterServer
         void OnMemberJoined(LobbyMemberData member);
         void OnMemberLeft(LobbyMemberData member);
         void OnLobbyLeft();
-        void OnChatMessageReceived(LobbyChatPacket packet);
         void OnLobbyPropertyChanged(string property, string value);
         void OnMasterChanged(string masterUsername);
         void OnMemberReadyStatusChanged(LobbyMemberData member, bool isReady);
-        void OnMemberTeamChanged(LobbyMemberData member, LobbyTeamData team);
         void OnLobbyStatusTextChanged(string statusText);
         void OnLobbyStateChange(LobbyState state);
     }
@@ -123,11 +121,16 @@ namespace Barebones.MasterServer
         void OnStrings(short op, Action<JoinedLobby, List<string>> handle)
             => On(op, (l, m) => handle(l, new List<string>().FromBytes(m.AsBytes())));
 
+        /// Appends key, value, key, value... to args.
+        static List<string> Pairs(List<string> args, Dictionary<string, string> properties)
+        {
+            foreach (var kv in properties) { args.Add(kv.Key); args.Add(kv.Value); }
+            return args;
+        }
+
         public void CreateAndJoin(string factory, Dictionary<string, string> properties, Action<JoinedLobby, string> callback)
         {
-            var args = new List<string> { factory };
-            foreach (var kv in properties) { args.Add(kv.Key); args.Add(kv.Value); }
-            connection.SendMessage(MessageHelper.Create(OpCodes.CreateLobby, args.ToBytes()), (status, response) =>
+            connection.SendMessage(MessageHelper.Create(OpCodes.CreateLobby, Pairs(new List<string> { factory }, properties).ToBytes()), (status, response) =>
             {
                 if (status != ResponseStatus.Success) { callback(null, response.AsString()); return; }
                 JoinLobby(int.Parse(response.AsString()), callback);
@@ -146,9 +149,7 @@ namespace Barebones.MasterServer
 
         public void SetMyProperties(Dictionary<string, string> properties, Action<bool, string> callback)
         {
-            var args = new List<string>();
-            foreach (var kv in properties) { args.Add(kv.Key); args.Add(kv.Value); }
-            connection.SendMessage(MessageHelper.Create(OpCodes.SetMyProperties, args.ToBytes()),
+            connection.SendMessage(MessageHelper.Create(OpCodes.SetMyProperties, Pairs(new List<string>(), properties).ToBytes()),
                 (status, response) => callback(status == ResponseStatus.Success, status == ResponseStatus.Success ? null : response.AsString()));
         }
     }

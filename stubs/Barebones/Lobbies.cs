@@ -9,7 +9,7 @@ namespace Barebones.MasterServer
 {
     public static class MsfDictKeys { public const string LobbyName = "lobbyName", SceneName = "sceneName"; }
 
-    public interface ILobby { int Id { get; } string Name { get; } }
+    public interface ILobby { }
 
     public delegate ILobby LobbyCreationFactory(LobbiesModule module, Dictionary<string, string> properties, IPeer creator);
 

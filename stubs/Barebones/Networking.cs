@@ -11,7 +11,7 @@ using Barebones.MasterServer;
 
 namespace Barebones.Networking
 {
-    public enum DeliveryMethod { Reliable, ReliableSequenced, Unreliable }
+    public enum DeliveryMethod { Reliable, ReliableSequenced }
     public enum ResponseStatus : byte { Default, Success, Timeout, Error, Unauthorized, Invalid, Failed, NotConnected, NotHandled }
     public delegate void ResponseCallback(ResponseStatus status, IIncommingMessage response);
     public delegate void IncommingMessageHandler(IIncommingMessage message);
@@ -37,7 +37,6 @@ namespace Barebones.Networking
     {
         short OpCode { get; }
         IPeer Peer { get; }
-        ResponseStatus Status { get; }
         byte[] AsBytes();
         string AsString();
         int AsInt();
@@ -53,9 +52,9 @@ namespace Barebones.Networking
         readonly byte[] data; readonly Peer peer; readonly int requestId;
         public short OpCode { get; }
         public IPeer Peer => peer;
-        public ResponseStatus Status { get; }
-        public IncommingMessage(short op, byte[] data, Peer peer, int requestId, ResponseStatus status)
-        { OpCode = op; this.data = data; this.peer = peer; this.requestId = requestId; Status = status; }
+        public IncommingMessage(short op, byte[] data, Peer peer, int requestId)
+        { OpCode = op; this.data = data; this.peer = peer; this.requestId = requestId; }
+        internal static IncommingMessage Text(short op, string text, Peer peer) => new IncommingMessage(op, Encoding.UTF8.GetBytes(text), peer, 0);
         public byte[] AsBytes() => data;
         public string AsString() => Encoding.UTF8.GetString(data);
         public int AsInt() => BitConverter.ToInt32(data, 0);
@@ -85,12 +84,9 @@ namespace Barebones.Networking
 
     public interface IPeer
     {
-        int Id { get; }
-        bool IsConnected { get; }
         event Action<IPeer> Disconnected;
         void SendMessage(IMessage message, DeliveryMethod method = DeliveryMethod.Reliable);
         void SendMessage(IMessage message, ResponseCallback callback);
-        void Disconnect(string reason);
         void AddExtension<T>(T extension);
         T GetExtension<T>() where T : class;
     }
@@ -99,12 +95,10 @@ namespace Barebones.Networking
     public class Peer : IPeer
     {
         public static float TimeoutSeconds = 5f;   // requests not answered in this time end with ResponseStatus.Timeout
-        static int lastId;
         readonly TcpClient tcp; readonly NetworkStream stream; readonly Action<IncommingMessage> dispatch;
         readonly Dictionary<int, (ResponseCallback cb, Timer timer)> pending = new Dictionary<int, (ResponseCallback, Timer)>();
         readonly Dictionary<Type, object> extensions = new Dictionary<Type, object>();
         int lastRequest; bool closed;
-        public int Id { get; } = Interlocked.Increment(ref lastId);
         public bool IsConnected => !closed;
         public event Action<IPeer> Disconnected;
 
@@ -123,7 +117,7 @@ namespace Barebones.Networking
                 {
                     int len = r.ReadInt32(); short op = r.ReadInt16(); int req = r.ReadInt32();
                     bool isResponse = r.ReadBoolean(); var status = (ResponseStatus)r.ReadByte();
-                    var msg = new IncommingMessage(op, r.ReadBytes(len), this, isResponse ? 0 : req, status);
+                    var msg = new IncommingMessage(op, r.ReadBytes(len), this, isResponse ? 0 : req);
                     if (isResponse) Complete(req, status, msg);
                     else EngineLoop.Post(() => { if (!closed) dispatch(msg); });
                 }
@@ -143,8 +137,6 @@ namespace Barebones.Networking
             EngineLoop.Post(() => cb(status, msg));
         }
 
-        IIncommingMessage Text(short op, string text, ResponseStatus st) => new IncommingMessage(op, Encoding.UTF8.GetBytes(text), this, 0, st);
-
         internal void Send(short op, byte[] data, int req, bool isResponse, ResponseStatus status)
         {
             var ms = new MemoryStream(); var w = new BinaryWriter(ms);
@@ -159,18 +151,16 @@ namespace Barebones.Networking
         public void SendMessage(IMessage message, ResponseCallback callback)
         {
             if (callback == null) { SendMessage(message); return; }
-            if (closed) { var m = Text(message.OpCode, "Not connected", ResponseStatus.NotConnected); EngineLoop.Post(() => callback(ResponseStatus.NotConnected, m)); return; }
+            if (closed) { var m = IncommingMessage.Text(message.OpCode, "Not connected", this); EngineLoop.Post(() => callback(ResponseStatus.NotConnected, m)); return; }
             int req;
             lock (pending)
             {
                 req = ++lastRequest;
-                var timeout = Text(message.OpCode, "Request timed out", ResponseStatus.Timeout);
+                var timeout = IncommingMessage.Text(message.OpCode, "Request timed out", this);
                 pending[req] = (callback, new Timer(_ => Complete(req, ResponseStatus.Timeout, timeout), null, (int)(TimeoutSeconds * 1000), Timeout.Infinite));
             }
             Send(message.OpCode, message.Data, req, false, ResponseStatus.Default);
         }
-
-        public void Disconnect(string reason) => Close(true);
 
         /// Closes the connection; with notify the pending requests end with NotConnected and Disconnected is raised.
         public void Close(bool notify)
@@ -186,7 +176,7 @@ namespace Barebones.Networking
                 pending.Clear();
             }
             if (!notify) return;
-            foreach (var cb in cbs) cb(ResponseStatus.NotConnected, Text(0, "Disconnected", ResponseStatus.NotConnected));
+            foreach (var cb in cbs) cb(ResponseStatus.NotConnected, IncommingMessage.Text(0, "Disconnected", this));
             Disconnected?.Invoke(this);
         }
 
@@ -204,14 +194,12 @@ namespace Barebones.Networking
     {
         IPeer Peer { get; }
         bool IsConnected { get; }
-        bool IsConnecting { get; }
         event Action Connected;
         event Action Disconnected;
         IClientSocket Connect(string ip, int port);
         void Disconnect();
         void SetHandler(short opCode, IncommingMessageHandler handler);
         void SetHandler(IPacketHandler handler);
-        void SendMessage(IMessage message);
         void SendMessage(IMessage message, ResponseCallback callback);
         void SendMessage(short opCode, ISerializablePacket packet, ResponseCallback callback);
     }
@@ -253,13 +241,11 @@ namespace Barebones.Networking
         public void SetHandler(short opCode, IncommingMessageHandler handler) => handlers[opCode] = new PacketHandler(opCode, handler);
         public void SetHandler(IPacketHandler handler) => handlers[handler.OpCode] = handler;
 
-        public void SendMessage(IMessage message) => SendMessage(message, (ResponseCallback)null);
         public void SendMessage(short opCode, ISerializablePacket packet, ResponseCallback callback) => SendMessage(MessageHelper.Create(opCode, packet), callback);
         public void SendMessage(IMessage message, ResponseCallback callback)
         {
             if (peer != null) { peer.SendMessage(message, callback); return; }
-            if (callback != null) EngineLoop.Post(() => callback(ResponseStatus.NotConnected,
-                new IncommingMessage(message.OpCode, Encoding.UTF8.GetBytes("Not connected"), null, 0, ResponseStatus.NotConnected)));
+            if (callback != null) EngineLoop.Post(() => callback(ResponseStatus.NotConnected, IncommingMessage.Text(message.OpCode, "Not connected", null)));
         }
     }
 

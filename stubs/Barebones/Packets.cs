@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using Barebones.MasterServer;
 
 namespace Barebones.Networking
 {
@@ -93,7 +92,7 @@ namespace Barebones.MasterServer
         public override void FromBinaryReader(EndianBinaryReader r) { Username = r.ReadString(); Properties = r.ReadDictionary(); }
     }
 
-    public enum GameInfoType { Unknown, Room, Lobby }
+    public enum GameInfoType { Unknown, Lobby }
 
     public class GameInfoPacket : SerializablePacket
     {
@@ -154,7 +153,7 @@ namespace Barebones.MasterServer
         }
     }
 
-    /// Named by ILobbyListener only: the lobbies here have one team and no chat.
-    public class LobbyTeamData { public string Name; }
-    public class LobbyChatPacket { public string Sender, Message; }
+    /// Named by the game's lobby listener only: the lobbies here have one team and no chat.
+    public class LobbyTeamData { }
+    public class LobbyChatPacket { }
 }

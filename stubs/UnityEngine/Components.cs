@@ -5,19 +5,17 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class Texture : Object { public int width = 1, height = 1; }
+    public class Texture : Object { }
     public class Texture2D : Texture { }
-    public class Sprite : Object { public Texture2D texture = new Texture2D(); }
+    public class Sprite : Object { }
     public class AudioClip : Object { }
     public class Material : Object { public Color color = Color.white; public Texture mainTexture; }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum FontStyle { Normal, Bold }
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         Material shared;
         [NonSerialized] bool own;
-        public Material sharedMaterial { get => shared; set { shared = value; own = false; } }
         // Like Unity, the first use of .material gives this renderer its own copy.
         public Material material
         {
@@ -36,7 +34,7 @@ namespace UnityEngine
     }
     public class TextMesh : Component { public string text = ""; public Color color = Color.white; }
 
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic }
+    public enum CollisionDetectionMode { Discrete, Continuous }
 
     public class Rigidbody : Component
     {
@@ -59,7 +57,7 @@ namespace UnityEngine
         public Vector3 center, size = Vector3.one;
         public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale));
     }
-    public class SphereCollider : Collider { public float radius = 0.5f; }
+    public class SphereCollider : Collider { }
     public struct ContactPoint
     {
         public Vector3 point, normal;
@@ -74,30 +72,29 @@ namespace UnityEngine
         public Transform transform => collider.transform;
     }
 
-    public struct AnimatorStateInfo { public float length, normalizedTime; }
+    public struct AnimatorStateInfo { public float length; }
     public class Animator : Behaviour
     {
         public List<string> triggers = new List<string>();   // stand-in: every trigger set, in order
-        public string state;                                 // stand-in: the state last crossfaded or played to
         public float stateLength = 1;                        // stand-in: length reported for the current state
         public string lastTrigger => triggers.LastOrDefault();
         public void SetTrigger(string name) => triggers.Add(name);
-        public void CrossFade(string name, float t) => state = name;
+        public void CrossFade(string name, float t) { }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { length = stateLength };
     }
     public class Animation : Behaviour
     {
-        public string lastPlayed; public int playCount;
+        public int playCount;
         public bool Play() => Play("default");
-        public bool Play(string name) { lastPlayed = name; playCount++; return true; }
+        public bool Play(string name) { playCount++; return true; }
     }
 
     public class AudioSource : Behaviour
     {
         public AudioClip lastClip; public int playCount;   // stand-in: the last clip played and how many
-        public static AudioClip lastClipAtPoint; public static int clipsAtPoint;
+        public static int clipsAtPoint;
         public void PlayOneShot(AudioClip c, float volumeScale = 1) { lastClip = c; playCount++; }
-        public static void PlayClipAtPoint(AudioClip c, Vector3 p, float volume = 1) { lastClipAtPoint = c; clipsAtPoint++; }
+        public static void PlayClipAtPoint(AudioClip c, Vector3 p, float volume = 1) => clipsAtPoint++;
     }
 
     // Plays on creation for `duration` seconds unless it loops.
@@ -130,7 +127,7 @@ namespace UnityEngine
 
     public class Canvas : Behaviour { }
 
-    public class RectOffset { public int left, right, top, bottom; }
+    public class RectOffset { public int top, bottom; }
 
     public static class RectTransformUtility
     {

@@ -17,11 +17,8 @@ namespace UnityEngine
             lock (gate) { Console.WriteLine(line); logged?.Invoke(line); }
         }
         public static void Log(object m) => Write("Log", m);
-        public static void Log(object m, Object context) => Write("Log", m);
         public static void LogWarning(object m) => Write("Warning", m);
-        public static void LogWarning(object m, Object context) => Write("Warning", m);
         public static void LogError(object m) => Write("Error", m);
-        public static void LogError(object m, Object context) => Write("Error", m);
         public static void LogException(Exception e) => Write("Exception", e);
     }
 
@@ -37,7 +34,7 @@ namespace UnityEngine
         internal static void Tick() { var n = time; deltaTime = Mathf.Clamp(n - last, 0.001f, 1 / 3f); last = n; frameCount++; }
     }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -66,9 +63,9 @@ namespace UnityEngine
         }
     }
 
-    public enum KeyCode { None = 0, Return = 13, Escape = 27, Space = 32 }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public struct Touch { public int fingerId; public Vector2 position, deltaPosition; public TouchPhase phase; }
+    public enum KeyCode { Escape = 27 }
+    public enum TouchPhase { Began, Moved, Stationary, Ended }
+    public struct Touch { public Vector2 position, deltaPosition; public TouchPhase phase; }
 
     // Holds what the host or a test presses; edges (Down/Up, touch phases) last one frame.
     public static class Input
@@ -86,7 +83,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int b) => b == 0 && mDown;
         public static bool GetMouseButtonUp(int b) => b == 0 && mUp;
         public static Touch[] touches => cur;
-        public static int touchCount => cur.Length;
         public static Touch GetTouch(int i) => cur[i];
         internal static void Tick()
         {
@@ -110,20 +106,16 @@ namespace UnityEngine
         public static void SetFloat(string k, float v) => Set(k, v);
         public static void SetString(string k, string v) => Set(k, v);
         public static bool HasKey(string k) { lock (prefs) return prefs.ContainsKey(k); }
-        public static void DeleteKey(string k) { lock (prefs) prefs.Remove(k); }
         public static void DeleteAll() { lock (prefs) prefs.Clear(); }
-        public static void Save() { }
     }
 
     // The game's art is missing: every path gives a blank placeholder of the asked type, named after the path.
     public static class Resources
     {
         static readonly Dictionary<(string, Type), Object> loaded = new Dictionary<(string, Type), Object>();
-        public static Object Load(string path) => Load(path, typeof(Texture2D));
         public static Object Load(string path, Type type)
         {
-            if (type == typeof(Object) || type == typeof(Texture)) type = typeof(Texture2D);
-            if (typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)) return null;
+            if (type == typeof(Texture)) type = typeof(Texture2D);
             lock (loaded)
             {
                 if (!loaded.TryGetValue((path, type), out var o) || !o) loaded[(path, type)] = o = (Object)Activator.CreateInstance(type);
@@ -153,5 +145,5 @@ namespace UnityEngine
 
 namespace UnityEngine.SocialPlatforms
 {
-    public interface ILocalUser { string userName { get; } bool authenticated { get; } void Authenticate(Action<bool> callback); }
+    public interface ILocalUser { string userName { get; } void Authenticate(Action<bool> callback); }
 }

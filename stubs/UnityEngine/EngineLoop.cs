@@ -39,7 +39,7 @@ namespace UnityEngine
         static void EndOfFrame()
         {
             for (List<(Object o, float at)> due; (due = doomed.Where(d => d.at <= Time.time).ToList()).Count > 0;)
-                foreach (var d in due) { doomed.Remove(d); Kill(d.o, true); }
+                foreach (var d in due) { doomed.Remove(d); Kill(d.o); }
             SceneManagement.SceneManager.LoadPending();
         }
 
@@ -69,7 +69,7 @@ namespace UnityEngine
         internal static void Destroy(Object o, float t) => doomed.Add((o, Time.time + t));
 
         // Destroys at once: OnDisable, then OnDestroy, for the object and everything under it.
-        internal static void Kill(Object o, bool callbacks)
+        internal static void Kill(Object o)
         {
             if (o.dead) return;
             if (o is Transform t) o = t.gameObject;
@@ -77,15 +77,15 @@ namespace UnityEngine
             {
                 var nodes = g.transform.Subtree().Select(x => x.gameObject).ToList();
                 var bs = nodes.SelectMany(n => n.comps.OfType<Behaviour>()).ToList();
-                if (callbacks) foreach (var b in bs) Off(b);
-                if (callbacks) foreach (var b in bs) if (b.awoken) Send(b, "OnDestroy");
+                foreach (var b in bs) Off(b);
+                foreach (var b in bs) if (b.awoken) Send(b, "OnDestroy");
                 g.transform.parent?.kids.Remove(g.transform);
                 foreach (var n in nodes) { n.dead = true; GameObject.all.Remove(n); foreach (var c in n.comps) c.dead = true; }
                 foreach (var b in bs) scripts.Remove(b);
             }
             else if (o is Component c)
             {
-                if (c is Behaviour b && callbacks) { Off(b); if (b.awoken) Send(b, "OnDestroy"); }
+                if (c is Behaviour b) { Off(b); if (b.awoken) Send(b, "OnDestroy"); }
                 c.dead = true; c.gameObject.comps.Remove(c); scripts.Remove(c as Behaviour);
             }
             o.dead = true;
@@ -157,14 +157,10 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction { }
-    public class WaitForSeconds : YieldInstruction { internal float s; public WaitForSeconds(float seconds) { s = seconds; } }
-    public class WaitForSecondsRealtime : WaitForSeconds { public WaitForSecondsRealtime(float seconds) : base(seconds) { } }
-    public class WaitForEndOfFrame : YieldInstruction { }
-    public class AsyncOperation : YieldInstruction { public bool isDone = true; public float progress = 1; }
-    public class ResourceRequest : AsyncOperation { public Object asset; }
+    public class WaitForSeconds { internal float s; public WaitForSeconds(float seconds) { s = seconds; } }
+    public class ResourceRequest { public Object asset; }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner; internal IEnumerator root; internal string method;
         internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
@@ -174,7 +170,7 @@ namespace UnityEngine
         internal void Step(bool first)
         {
             if (done || (!first && frame == Time.frameCount)) return;
-            if (wait is WaitForSeconds && Time.time < until || wait is Coroutine c && !c.done || wait is AsyncOperation a && !a.isDone) return;
+            if (wait is WaitForSeconds && Time.time < until || wait is Coroutine c && !c.done) return;
             frame = Time.frameCount; wait = null;
             while (!done)
             {
@@ -281,8 +277,8 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene { public string name { get; internal set; } public bool isLoaded => name != null; }
-    public enum LoadSceneMode { Single, Additive }
+    public struct Scene { public string name { get; internal set; } }
+    public enum LoadSceneMode { Single }
 
     public static class SceneManager
     {
@@ -303,7 +299,7 @@ namespace UnityEngine.SceneManagement
         {
             if (!scenes.TryGetValue(name, out var build)) { Debug.LogError($"Scene '{name}' couldn't be loaded: it is not registered."); return; }
             Debug.Log($"Loading scene {name}");
-            foreach (var g in GameObject.all.Where(g => g.transform.parent is null && !g.keep).ToList()) EngineLoop.Kill(g, true);
+            foreach (var g in GameObject.all.Where(g => g.transform.parent is null && !g.keep).ToList()) EngineLoop.Kill(g);
             active = name;
             build();
             sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -29,7 +28,6 @@ namespace UnityEngine
 
         public static void Destroy(Object o) => Destroy(o, 0);
         public static void Destroy(Object o, float t) { if (o) EngineLoop.Destroy(o, t); }
-        public static void DestroyImmediate(Object o) { if (o) EngineLoop.Kill(o, true); }
         public static void DontDestroyOnLoad(Object o)
         {
             var g = o as GameObject ?? (o as Component)?.gameObject;
@@ -55,7 +53,6 @@ namespace UnityEngine
         [NonSerialized] internal bool keep;
         bool _active = true;
         public string tag = "Untagged";
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] types)
         {
             this.name = name; all.Add(this);
@@ -64,10 +61,8 @@ namespace UnityEngine
         }
         internal GameObject(bool raw) { }
         public Transform transform => (Transform)comps[0];
-        public GameObject gameObject => this;
         public bool activeSelf => _active;
         public bool activeInHierarchy => _active && !dead && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
         public void SetActive(bool v) { if (_active == v) return; _active = v; EngineLoop.Refresh(this); }
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type t)
@@ -115,8 +110,6 @@ namespace UnityEngine
         public string tag { get => go.tag; set => go.tag = value; }
         public bool CompareTag(string t) => go.tag == t;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type t) => go.GetComponent(t);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
@@ -128,7 +121,6 @@ namespace UnityEngine
         bool _enabled = true;
         [NonSerialized] internal bool awoken, live, started;
         public bool enabled { get => _enabled; set { if (_enabled == value) return; _enabled = value; EngineLoop.Refresh(this); } }
-        public bool isActiveAndEnabled => live;
     }
 
     public class MonoBehaviour : Behaviour
@@ -141,7 +133,6 @@ namespace UnityEngine
             return EngineLoop.Start(this, (IEnumerator)m.Invoke(this, value == null ? null : new[] { value }), method);
         }
         public void StopCoroutine(IEnumerator e) => routines.RemoveAll(c => c.root == e && c.Stop());
-        public void StopCoroutine(Coroutine r) { if (r != null && routines.Remove(r)) r.Stop(); }
         public void StopCoroutine(string method) => routines.RemoveAll(c => c.method == method && c.Stop());
         public void StopAllCoroutines() => routines.RemoveAll(c => c.Stop());
     }
@@ -184,7 +175,6 @@ namespace UnityEngine
             if (_parent is null) return;
             var k = _parent.kids; k.Remove(this); k.Insert(Mathf.Clamp(i, 0, k.Count), this);
         }
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public Transform Find(string path)
         {
             var t = this;
@@ -194,7 +184,6 @@ namespace UnityEngine
         public Vector3 position { get => _parent is null ? localPosition : _parent.TransformPoint(localPosition); set => localPosition = _parent is null ? value : _parent.InverseTransformPoint(value); }
         public Quaternion rotation { get => _parent is null ? localRotation : _parent.rotation * localRotation; set => localRotation = _parent is null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         public Vector3 lossyScale => _parent is null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
@@ -205,7 +194,6 @@ namespace UnityEngine
             return new Vector3(l.x / s.x, l.y / s.y, l.z / s.z);
         }
         public void Translate(Vector3 d) => position += rotation * d;
-        public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
         public void Rotate(Vector3 axis, float angle) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
@@ -213,7 +201,6 @@ namespace UnityEngine
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-        public void LookAt(Transform t) => LookAt(t.position);
         public void LookAt(Vector3 p) { if (p != position) rotation = Quaternion.LookRotation(p - position, Vector3.up); }
     }
 
@@ -230,5 +217,4 @@ namespace UnityEngine
     public class HeaderAttribute : Attribute { public HeaderAttribute(string h) { } }
     public class SpaceAttribute : Attribute { public SpaceAttribute(float h = 8) { } }
     public class TooltipAttribute : Attribute { public TooltipAttribute(string t) { } }
-    public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 }

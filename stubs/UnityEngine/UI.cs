@@ -24,13 +24,11 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction a) => calls.Add(a);
-        public void RemoveListener(UnityAction a) => calls.Remove(a);
         public void Invoke() { foreach (UnityAction a in calls.ToArray()) a(); }
     }
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> a) => calls.Add(a);
-        public void RemoveListener(UnityAction<T0> a) => calls.Remove(a);
         public void Invoke(T0 v) { foreach (UnityAction<T0> a in calls.ToArray()) a(v); }
     }
 }
@@ -44,10 +42,8 @@ namespace UnityEngine.UI
     {
         public Color color = Color.white;
     }
-    public class MaskableGraphic : Graphic { }
-    public class Text : MaskableGraphic { public string text = ""; public FontStyle fontStyle; }
-    public class Image : MaskableGraphic { public Sprite sprite; public float fillAmount = 1; }
-    public class RawImage : MaskableGraphic { public Texture texture; }
+    public class Text : Graphic { public string text = ""; public FontStyle fontStyle; }
+    public class Image : Graphic { public Sprite sprite; public float fillAmount = 1; }
 
     [RequireComponent(typeof(RectTransform))]
     public class Selectable : MonoBehaviour { public bool interactable = true; }
@@ -80,27 +76,18 @@ namespace UnityEngine.UI
         public string text = "";
     }
     public class GraphicRaycaster : MonoBehaviour { }
-    public abstract class LayoutGroup : MonoBehaviour { public RectOffset padding = new RectOffset(); }
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing; }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public class VerticalLayoutGroup : MonoBehaviour { public RectOffset padding = new RectOffset(); public float spacing; }
 }
 
 namespace UnityEngine.EventSystems
 {
-    public class EventSystem : MonoBehaviour
+    public class EventSystem : MonoBehaviour { }
+    public class StandaloneInputModule : MonoBehaviour { public bool forceModuleActive; }
+    public class PointerEventData
     {
-        public static EventSystem current => Object.FindObjectOfType<EventSystem>();
+        public Vector2 delta;
+        public PointerEventData(EventSystem e) { }
     }
-    public class BaseInputModule : MonoBehaviour { }
-    public class StandaloneInputModule : BaseInputModule { public bool forceModuleActive; }
-    public class BaseEventData { public BaseEventData(EventSystem e) { } }
-    public class PointerEventData : BaseEventData
-    {
-        public Vector2 position, delta;
-        public PointerEventData(EventSystem e) : base(e) { }
-    }
-    public interface IEventSystemHandler { }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData d); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData d); }
+    public interface IPointerClickHandler { }
+    public interface IDragHandler { }
 }
