@@ -19,13 +19,14 @@ public class EloDbMySQL : IAccountsDatabase
         this.connectionString = connectionString;
     }
 
-    private int Execute(string sql, params object[] values)
+    // Runs the work on sql with @p0, @p1, ... set to the values
+    private T Run<T>(Func<MySqlCommand, T> work, string sql, params object[] values)
     {
         using var connection = new MySqlConnection(connectionString);
         connection.Open();
         using var command = new MySqlCommand(sql, connection);
         for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
-        return command.ExecuteNonQuery();
+        return work(command);
     }
 
     /// <summary>
@@ -33,17 +34,16 @@ public class EloDbMySQL : IAccountsDatabase
     /// </summary>
     public Dictionary<string, string> GetOrCreateAccount(string username)
     {
-        Execute("INSERT IGNORE INTO accounts (username, total_games, won_games, elo1, elo9, elo18) VALUES (@p0, 0, 0, @p1, @p1, @p1)",
+        Run(c => c.ExecuteNonQuery(), "INSERT IGNORE INTO accounts (username, total_games, won_games, elo1, elo9, elo18) VALUES (@p0, 0, 0, @p1, @p1, @p1)",
             username, START_ELO);
-        using var connection = new MySqlConnection(connectionString);
-        connection.Open();
-        using var command = new MySqlCommand("SELECT total_games, won_games, elo1, elo9, elo18 FROM accounts WHERE username = @p0", connection);
-        command.Parameters.AddWithValue("@p0", username);
-        using var reader = command.ExecuteReader();
-        reader.Read();
-        var account = new Dictionary<string, string>();
-        for (int i = 0; i < reader.FieldCount; i++) account[reader.GetName(i)] = reader.GetInt32(i).ToString();
-        return account;
+        return Run(c =>
+        {
+            using var reader = c.ExecuteReader();
+            reader.Read();
+            var account = new Dictionary<string, string>();
+            for (int i = 0; i < reader.FieldCount; i++) account[reader.GetName(i)] = reader.GetInt32(i).ToString();
+            return account;
+        }, "SELECT total_games, won_games, elo1, elo9, elo18 FROM accounts WHERE username = @p0", username);
     }
 
     /// <summary>
@@ -60,7 +60,7 @@ public class EloDbMySQL : IAccountsDatabase
             double opponents = players.Count > 1 ? (ratings.Sum() - ratings[i]) / (double)(players.Count - 1) : ratings[i];
             double expected = 1 / (1 + Math.Pow(10, (opponents - ratings[i]) / 400));
             double score = winner == null ? 0.5 : players[i] == winner ? 1 : 0;
-            Execute($"UPDATE accounts SET {column} = @p0, total_games = total_games + 1, won_games = won_games + @p1 WHERE username = @p2",
+            Run(c => c.ExecuteNonQuery(), $"UPDATE accounts SET {column} = @p0, total_games = total_games + 1, won_games = won_games + @p1 WHERE username = @p2",
                 (int)Math.Round(ratings[i] + K * (score - expected)), score == 1 ? 1 : 0, players[i]);
             var account = GetOrCreateAccount(players[i]);
             packets.Add(new EloRatingPacket

@@ -26,7 +26,6 @@ public class PlayerNetworkManager : NetworkBehaviour
         SceneCameraScript.SetLastPlayerCamera(GetComponent<PlayerNetworkSetup>().thisCamera);
     }
 
-    Rigidbody Lopta => playerNetworkStats.ball.GetComponent<Rigidbody>();
     GameObject Ovladanie => GetComponent<ControlsRef>().controls;
 
     public void HoleHited()
@@ -35,7 +34,7 @@ public class PlayerNetworkManager : NetworkBehaviour
         dohral = true;
         playerNetworkStats.HoleEnd();
         Ovladanie.GetComponent<ClickRenderLineScript>().enabled = false;
-        Lopta.velocity = Vector3.zero;
+        playerNetworkStats.ball.GetComponent<Rigidbody>().velocity = Vector3.zero;
         var round = RoundManager.singleton;
         if (round != null && round.matchType == MatchType.Training) UlozHviezdy();
         CmdProvideRoundCompletedToServer(false);
@@ -115,11 +114,11 @@ public class PlayerNetworkManager : NetworkBehaviour
     }
 
     [ClientRpc]
-    public void RpcStartHole(int level, int hole, bool isRandom, Vector3 start)
+    public void RpcStartHole(int level, int hole, Vector3 start)
     {
         dohral = false;
         GetComponent<PlayerSyncPosition>().PolozLoptu(start);
-        playerNetworkStats.RpcSetLevelAndStartHole(level, hole, isRandom);
+        playerNetworkStats.RpcSetLevelAndStartHole(level, hole, false);
         if (!isLocalPlayer) return;
         Ovladanie.GetComponent<ClickRenderLineScript>().enabled = true;
         playerNetworkStats.CmdSetScoreboardCompleted(false);

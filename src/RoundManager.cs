@@ -18,7 +18,6 @@ public class RoundManager : MonoBehaviour
     public int level;
     public int startHole = 1;
     public int pocetJamiek = 18;
-    public bool isRandom;
     public float cakanieNaDalsiu = 3; // seconds to the next hole, while the par message shows
 
     int jamka, odohrate;
@@ -68,9 +67,8 @@ public class RoundManager : MonoBehaviour
     IEnumerator ZacniJamku()
     {
         yield return null; // the players' Start first
-        var start = GameObject.Find("BallStart");
-        foreach (var p in FindObjectsOfType<PlayerNetworkManager>())
-            p.RpcStartHole(level, jamka, isRandom, start ? start.transform.position : p.transform.position);
+        var start = GameObject.Find("BallStart").transform.position;
+        foreach (var p in FindObjectsOfType<PlayerNetworkManager>()) p.RpcStartHole(level, jamka, start);
     }
 
     public void HoleCompleted(PlayerNetworkManager hrac)

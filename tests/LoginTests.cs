@@ -162,17 +162,13 @@ public class LoginTests : GameTest
     {
         Master();
         var s = Scenes.Starter;
-        EngineLoop.Frame();
-        Assert.False(s.StartMasterButton.gameObject.activeSelf);
+        Assert.True(Until(() => !s.StartMasterButton.gameObject.activeSelf));
         MasterServerBehaviour.StopServer();
-        EngineLoop.Frame();
-        Assert.True(s.StartMasterButton.gameObject.activeSelf);
+        Assert.True(Until(() => s.StartMasterButton.gameObject.activeSelf));
         s.hraci.text = "3";
         s.edicie.text = "4";
         s.StartMasterButton.onClick.Invoke();
-        EngineLoop.Frame();
-        Assert.True(MasterServerBehaviour.IsMasterRunning);
+        Assert.True(Until(() => MasterServerBehaviour.IsMasterRunning && !s.StartMasterButton.gameObject.activeSelf));
         Assert.Equal((3, 4), (s.matchmaker.PlayersPerMatch, s.matchmaker.pocetEdicii));
-        Assert.False(s.StartMasterButton.gameObject.activeSelf);
     }
 }

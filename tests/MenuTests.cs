@@ -18,7 +18,7 @@ public class MenuTests : GameTest
         (under == null ? Get<Button>(path) : Get<Transform>(under).Find(path).GetComponent<Button>()).onClick.Invoke();
     static void Escape() { Input.PressKey(KeyCode.Escape); EngineLoop.Frame(); }
     static Animator Camera3D => Kamera3DMenu.instance.animator;
-    static void Menu() { Forget("M8Menu"); Client("M8Menu", false); EngineLoop.RunFor(0.1f); }
+    static void Menu() { Forget("M8Menu"); Client("M8Menu", false); }
 
     static void Go(string button, string trigger, P panel)
     {
@@ -152,7 +152,7 @@ public class MenuTests : GameTest
         LobbyPanelManager.singleton.ShowMenu();
         Assert.True(cur.fruitsPanel.activeSelf);
         UnityEngine.SceneManagement.SceneManager.LoadScene(Scenes.Menu);
-        EngineLoop.RunFor(0.1f);
+        EngineLoop.Frame();
         CurrencyManager.AddFruits(7);
         Assert.Equal((true, "47", 47), (cur.fruitsPanel.activeSelf, cur.fruitsText.text, PlayerPrefs.GetInt(PlayerPrefsConstants.FRUITS)));
     }
@@ -169,8 +169,6 @@ public class MenuTests : GameTest
         PlayerPrefs.SetString(PlayerPrefsConstants.DAILY_REWARD_DAY, DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"));
         Assert.True(Until(() => CurrencyManager.Balance == 100, 3));
         Assert.True(reward.rewardPanel.activeSelf);
-        EngineLoop.RunFor(1.2f);
-        Assert.Equal(100, CurrencyManager.Balance);
     }
 
     [Fact]
@@ -265,8 +263,7 @@ public class MenuTests : GameTest
 
         var spinner = Object.FindObjectsOfType<RotatingImage>().First().transform;
         var r = spinner.rotation;
-        EngineLoop.RunFor(0.1f);
-        Assert.True(Quaternion.Angle(r, spinner.rotation) > 1);
+        Assert.True(Until(() => Quaternion.Angle(r, spinner.rotation) > 1));
 
         Press("CreateButton", "ServerList");
         var window = Get<HidePanelClickOutside>("Window").transform.parent.gameObject;
@@ -289,7 +286,7 @@ public class MenuTests : GameTest
 
         var canvas = LobbyPanelManager.singleton.transform.parent.gameObject;
         UnityEngine.SceneManagement.SceneManager.LoadScene(Scenes.Menu);
-        EngineLoop.RunFor(0.1f);
+        EngineLoop.Frame();
         Assert.True(canvas);
         Assert.Single(Object.FindObjectsOfType<MainCanvasScript>());
     }

@@ -143,8 +143,8 @@ public class TrainingTests : GameTest
         Assert.Equal((40, 40), (Me.totalScore[0], Me.totalScore[18]));
         int Effects() => Object.FindObjectsOfType<Transform>().Count(t => t.name == "Particles0(Clone)" || t.name == "Sound0(Clone)");
         Assert.Equal(2, Effects());
-        EngineLoop.AdvanceClock(1.1f); EngineLoop.Frame(); EngineLoop.Frame();
-        Assert.Equal(1, Effects()); // the particles end themselves (AutoDestroyParticleSystem)
+        EngineLoop.AdvanceClock(1.1f);
+        Assert.True(Until(() => Effects() == 1)); // the particles end themselves (AutoDestroyParticleSystem)
         Ball.position = new Vector3(5, 1, 0);
         Hit("Axe");
         Assert.Equal(start, Ball.position);
