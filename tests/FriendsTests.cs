@@ -81,11 +81,13 @@ public class FriendsTests : GameTest
     {
         Master();
         var bob = User(Bob);
+        User(Cid); Befriend(Ann, Cid);
         var got = Listen(bob, MessageCodeMsf.SendFriendRequest);
         Client(Ann);
         AddByName(Bob);
         Assert.True(Until(() => got.Count == 1));
         foreach (var (name, refusal) in new[] { (Bob, "You already sent friend request or you are already friends!"),
+                                                (Cid, "You already sent friend request or you are already friends!"),
                                                 ("F4Nobody", "This user does not exist or has never played this game!") })
         {
             AddByName(name);
