@@ -61,13 +61,12 @@ public static class GamePrefabs
         g.starsEndParentRef = stars.transform.Go("Stars").transform;
         for (int i = 0; i < 3; i++) g.starsEndParentRef.Img("Star" + i);
         g.mainMenuEndStarsButtonRef = stars.transform.Btn("MainMenuButton");
-        // the fruit won: icons (a root each, FruitController on its child) fly into the basket
+        // the fruit won: icons (FruitController each) fly into the basket; the first to arrive ends the animation
         var fa = stars.transform.Add<FruitsAnimationController>("FruitsAnimation");
         fa.text = fa.transform.Txt("Text");
         fa.text.gameObject.AddComponent<Animation>();
         fa.kosik = fa.transform.Go("Kosik");
-        fa.fruits = new[] { fa.transform.Holder().Go("Fruit") };
-        fa.fruits[0].transform.Add<FruitController>("Icon");
+        fa.fruits = new[] { fa.transform.Holder().Add<FruitController>("Fruit").gameObject };
         // Par messages: vypisy[strokes - par + 2], [5] hole in one, [6] out of strokes; each under a hidden parent.
         var vypisy = t.Go("Vypisy", false).transform;
         var names = new[] { "Eagle", "Birdie", "Par", "Bogey", "DoubleBogey", "HoleInOne", "MaxStrokes" };

@@ -37,6 +37,7 @@ public abstract class GameTest : IDisposable
         Debug.logged -= logged;
         Msf.Reset();
         EngineLoop.Reset();
+        Assert.DoesNotContain(Log, l => l.StartsWith("[Exception]"));
     }
 
     // The users a test names start with no account, friends or requests.

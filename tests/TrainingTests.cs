@@ -128,6 +128,7 @@ public class TrainingTests : GameTest
         Assert.Equal(3, GUIReferences.starsEndParent.Cast<Transform>().Count(s => s.gameObject.activeSelf)); // 4 under par 7
         var won = GUIReferences.endGameStarsPanel.GetComponentInChildren<FruitsAnimationController>();
         Assert.Equal(("+8", 1), (won.text.text, won.GetComponentsInChildren<FruitController>().Length));
+        Assert.True(Until(() => !won)); // the fruit reaches the basket and ends the animation
     }
 
     [Fact]
