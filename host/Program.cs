@@ -1,7 +1,8 @@
 using System;
+using System.IO;
 using UnityEngine;
 
-// dotnet run --project host -- master | client NAME
+// dotnet run --project host -- master | client NAME; then commands on standard input (HostInput)
 static class Program
 {
     static int Main(string[] args)
@@ -15,8 +16,13 @@ static class Program
         Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop = true; };
         Scenes.RegisterAll();
         if (args[0] == "master") Scenes.BuildMaster();
-        else Scenes.StartClient(args[1]);
-        while (!stop) EngineLoop.RunFor(0.1f);
+        else
+        {
+            PlayerPrefs.KeepIn(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "minigolf", args[1] + ".json"));
+            Scenes.StartClient(args[1]);
+        }
+        HostInput.Listen();
+        while (!stop && !Application.quitRequested) EngineLoop.RunFor(0.1f);
         if (Scenes.MasterServer != null) Barebones.MasterServer.MasterServerBehaviour.StopServer();
         return 0;
     }

@@ -197,6 +197,9 @@ public class TrainingTests : GameTest
         Assert.True(Until(() => SceneManager.GetActiveScene().name == "NewMenu" && State() == "BetweenGames" && !PlayerReferences.localPlayer));
         Assert.True(MSFClientController.singleton.menuCamera.activeSelf && !ButtonManagerScript.singleton && !RoundManager.singleton);
         Assert.Equal(ads + 1, ReklamySkript.interstitials);
+        // the menu's copies that destroy themselves never start: the shop's unlock panel is the kept one's
+        Object.FindObjectsOfType<ShopElementsInit>().First(e => e.name == "footballBall").GetComponent<Button>().onClick.Invoke();
+        Assert.True(ShopManager.sUnlockPanel.gameObject.activeInHierarchy);
     }
 
     [Fact]

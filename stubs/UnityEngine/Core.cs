@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using UnityEngine.SocialPlatforms;
 
@@ -94,11 +95,33 @@ namespace UnityEngine
         internal static void Reset() { lock (pressed) pressed.Clear(); down.Clear(); held = lastHeld = mDown = mUp = false; cur = new Touch[0]; next = null; mousePosition = Vector3.zero; }
     }
 
+    // Kept in memory; KeepIn names a file that keeps them across starts, as a phone does (the host's client: one per player).
     public static class PlayerPrefs
     {
         static readonly Dictionary<string, object> prefs = new Dictionary<string, object>();
+        static string file;
         static T Get<T>(string k, T d) { lock (prefs) return prefs.TryGetValue(k, out var v) && v is T t ? t : d; }
-        static void Set(string k, object v) { lock (prefs) prefs[k] = v; }
+        static void Set(string k, object v) { lock (prefs) { prefs[k] = v; Write(); } }
+
+        // Each value as its kind's letter and text: i, f or s.
+        public static void KeepIn(string path)
+        {
+            file = path;
+            if (!System.IO.File.Exists(path)) return;
+            var saved = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(System.IO.File.ReadAllText(path));
+            lock (prefs)
+                foreach (var kv in saved)
+                    prefs[kv.Key] = kv.Value[0] == 'i' ? int.Parse(kv.Value.Substring(1)) : kv.Value[0] == 'f'
+                        ? float.Parse(kv.Value.Substring(1), CultureInfo.InvariantCulture) : (object)kv.Value.Substring(1);
+        }
+
+        static void Write()
+        {
+            if (file == null) return;
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+            System.IO.File.WriteAllText(file, System.Text.Json.JsonSerializer.Serialize(prefs.ToDictionary(kv => kv.Key, kv =>
+                kv.Value is int i ? "i" + i : kv.Value is float f ? "f" + f.ToString("R", CultureInfo.InvariantCulture) : "s" + kv.Value)));
+        }
         public static int GetInt(string k, int d = 0) => Get(k, d);
         public static float GetFloat(string k, float d = 0) => Get(k, d);
         public static string GetString(string k, string d = "") => Get(k, d);
@@ -106,7 +129,7 @@ namespace UnityEngine
         public static void SetFloat(string k, float v) => Set(k, v);
         public static void SetString(string k, string v) => Set(k, v);
         public static bool HasKey(string k) { lock (prefs) return prefs.ContainsKey(k); }
-        public static void DeleteAll() { lock (prefs) prefs.Clear(); }
+        public static void DeleteAll() { lock (prefs) { prefs.Clear(); Write(); } }
     }
 
     // The game's art is missing: every path gives a blank placeholder of the asked type, named after the path.

@@ -24,7 +24,7 @@ namespace UnityEngine
         public static void Frame()
         {
             inFrame = true;
-            Time.Tick(); Input.Tick();
+            Time.Tick(); Input.Tick(); KillDue(); // what was destroyed outside a frame never starts
             while (posted.TryDequeue(out var a)) try { a(); } catch (Exception e) { Debug.LogException(e); }
             foreach (var b in scripts.ToArray()) if (b.live && !b.started) { b.started = true; Send(b, "Start"); }
             Each("FixedUpdate"); Each("Update");
@@ -38,9 +38,14 @@ namespace UnityEngine
 
         static void EndOfFrame()
         {
+            KillDue();
+            SceneManagement.SceneManager.LoadPending();
+        }
+
+        static void KillDue()
+        {
             for (List<(Object o, float at)> due; (due = doomed.Where(d => d.at <= Time.time).ToList()).Count > 0;)
                 foreach (var d in due) { doomed.Remove(d); Kill(d.o); }
-            SceneManagement.SceneManager.LoadPending();
         }
 
         public static void RunFor(float seconds)
