@@ -36,6 +36,12 @@ public class EloDbMySQL : IAccountsDatabase
     {
         Run(c => c.ExecuteNonQuery(), "INSERT IGNORE INTO accounts (username, total_games, won_games, elo1, elo9, elo18) VALUES (@p0, 0, 0, @p1, @p1, @p1)",
             username, START_ELO);
+        return Account(username);
+    }
+
+    // The account's statistics, by column
+    private Dictionary<string, string> Account(string username)
+    {
         return Run(c =>
         {
             using var reader = c.ExecuteReader();
@@ -62,7 +68,7 @@ public class EloDbMySQL : IAccountsDatabase
             double score = winner == null ? 0.5 : players[i] == winner ? 1 : 0;
             Run(c => c.ExecuteNonQuery(), $"UPDATE accounts SET {column} = @p0, total_games = total_games + 1, won_games = won_games + @p1 WHERE username = @p2",
                 (int)Math.Round(ratings[i] + K * (score - expected)), score == 1 ? 1 : 0, players[i]);
-            var account = GetOrCreateAccount(players[i]);
+            var account = Account(players[i]);
             packets.Add(new EloRatingPacket
             {
                 Username = players[i],
