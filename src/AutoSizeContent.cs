@@ -25,9 +25,8 @@ public class AutoSizeContent : MonoBehaviour {
     }
 
     /// <summary>
-    /// Height is each child's height plus spacing, plus padding; the spacing is only removed again
-    /// when there is exactly one child. Example: two children of 50 with spacing 10 and padding 20
-    /// give 140.
+    /// Height is each child's height plus the spacing between children, plus padding. Example: two
+    /// children of 50 with spacing 10 and padding 20 give 130.
     /// </summary>
     void AutoSize()
     {
@@ -36,7 +35,7 @@ public class AutoSizeContent : MonoBehaviour {
         {
             _height += transform.rect.height + spacing;
         }
-        if(trans.childCount == 1)
+        if(trans.childCount > 0)
         {
             _height -= spacing;
         }

@@ -60,14 +60,11 @@ public class ButtonManagerScript : MonoBehaviour
     }
 
 
-    /// <summary>
-    /// Unlike ShowPreGui, this leaves the click collider counter alone, so CloseScoreBoard after it
-    /// lowers the count without a matching raise.
-    /// </summary>
     public void ShowScoreBoard()
     {
 
         ScoreBoard.SetActive(true);
+        SetClickColliderEnabled(false);
         VypniOvladanie();
     }
 

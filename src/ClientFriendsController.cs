@@ -163,7 +163,7 @@ public class ClientFriendsController : MonoBehaviour {
 
     private void OnRemoveFriend(IIncommingMessage message) {
         var friend = message.AsString();
-        RemoveFriend(friend);
+        if (friends.ContainsKey(friend)) RemoveFriend(friend);
     }
 
     private void OnAddFriend(IIncommingMessage message) {

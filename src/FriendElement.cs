@@ -143,7 +143,7 @@ public class FriendElement : MonoBehaviour
             index = transform.GetSiblingIndex();
             Transform parent = transform.parent;
 
-            index = (index != 0) ? index - 1 : index;
+            index--;
             for (; index >= 0 && parent.GetChild(index).GetComponent<FriendElement>().status == actualStatus && parent.GetChild(index).GetComponent<FriendElement>().username.CompareTo(username) > 0; index--) ;
             // Each backward loop stops one slot before the target, so the index is moved forward
             // again.

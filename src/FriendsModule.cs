@@ -104,11 +104,23 @@ public class FriendsModule : ServerModuleBehaviour {
     }
 
     /// <summary>
+    /// True when the message comes from the logged in user with this username; else answers Unauthorized
+    /// </summary>
+    private bool IsFromUser(IIncommingMessage message, string username)
+    {
+        var user = message.Peer.GetExtension<IUserExtension>();
+        if (user != null && user.Username == username) return true;
+        message.Respond("You can only do this for your own account", ResponseStatus.Unauthorized);
+        return false;
+    }
+
+    /// <summary>
     /// Called when user send invite to other player
     /// </summary>
     /// <param name="message">Incoming Message</param>
     private void HandleInviteFriend(IIncommingMessage message){
       LobbyInvitePacket invitePacket = message.Deserialize(new LobbyInvitePacket());
+      if (!IsFromUser(message, invitePacket.UserFrom)) return;
 
       // If user is logged in
       if (authModule.IsUserLoggedIn(invitePacket.UserTo))
@@ -132,6 +144,7 @@ public class FriendsModule : ServerModuleBehaviour {
     private void HandleChallengeFriend(IIncommingMessage message) {
 
         ChallengePacket packet = message.Deserialize(new ChallengePacket());
+        if (!IsFromUser(message, packet.UserFrom)) return;
 
         // If user is logged in
         if (authModule.IsUserLoggedIn(packet.UserTo))
@@ -166,6 +179,7 @@ public class FriendsModule : ServerModuleBehaviour {
         message.Respond("Can't cancel challenge, because packet is invalid", ResponseStatus.Error);
         return;
       }
+      if (!IsFromUser(message, packet.UserFrom)) return;
 
       // If user is logged in
       if (authModule.IsUserLoggedIn(packet.UserTo))
@@ -194,6 +208,7 @@ public class FriendsModule : ServerModuleBehaviour {
         message.Respond("Can't cancel challenge, because packet is invalid", ResponseStatus.Error);
         return;
       }
+      if (!IsFromUser(message, packet.UserTo)) return;
 
       // If user is logged in
       if (authModule.IsUserLoggedIn(packet.UserFrom))
@@ -231,6 +246,7 @@ public class FriendsModule : ServerModuleBehaviour {
             message.Respond("Can't cancel challenge, because packet is invalid", ResponseStatus.Error);
             return;
         }
+        if (!IsFromUser(message, packet.UserTo)) return;
 
         // If user is logged in
         if (authModule.IsUserLoggedIn(packet.UserFrom))
@@ -265,6 +281,7 @@ public class FriendsModule : ServerModuleBehaviour {
           message.Respond(ResponseStatus.Error);
           return;
         }
+        if (!IsFromUser(message, packet.Friend1)) return;
 
 
         Database.RemoveFriends(packet.Friend1, packet.Friend2, status =>
@@ -317,6 +334,7 @@ public class FriendsModule : ServerModuleBehaviour {
           message.Respond(ResponseStatus.Error);
           return;
         }
+        if (!IsFromUser(message, packet.Friend2)) return;
 
 
         Database.RemoveRequest(packet.Friend1, packet.Friend2, status =>
@@ -361,6 +379,7 @@ public class FriendsModule : ServerModuleBehaviour {
             message.Respond(ResponseStatus.Error);
             return;
         }
+        if (!IsFromUser(message, packet.Friend2)) return;
 
         Database.GetCountFriends(packet.Friend2, countFriends =>
         {
@@ -479,6 +498,7 @@ public class FriendsModule : ServerModuleBehaviour {
             message.Respond(ResponseStatus.Error);
             return;
         }
+        if (!IsFromUser(message, packet.Friend1)) return;
 
 
 
@@ -585,6 +605,7 @@ public class FriendsModule : ServerModuleBehaviour {
     private void OnUserStatusChanged(IIncommingMessage message) {
 
       FriendPacket packet = message.Deserialize(new FriendPacket());
+      if (!IsFromUser(message, packet.Username)) return;
       // Kept on the user, so friend lists asked for later show it
       authModule.GetLoggedInUser(packet.Username).Status = packet.Status;
 
@@ -614,6 +635,7 @@ public class FriendsModule : ServerModuleBehaviour {
     private void OnUserFriendRequestsRequested(IIncommingMessage message) {
 
       string username = message.AsString();
+      if (!IsFromUser(message, username)) return;
 
       // Getting list of this account's friend requests
       Database.GetFriendRequests(username, (requests) => {
@@ -645,6 +667,7 @@ public class FriendsModule : ServerModuleBehaviour {
     private void OnUserFriendsRequested(IIncommingMessage message) {
 
       string username = message.AsString();
+      if (!IsFromUser(message, username)) return;
 
       // Getting list of this account's friends
       Database.GetFriends(username, (friends) => {

@@ -105,7 +105,7 @@ public class Kamera3DMenu : MonoBehaviour
             // 0.5 over a distance of 10 takes 20 frames.
             if (Vector3.Distance(transform.position, poziciaLobbies) >= 0.1f)
                 transform.position = Vector3.MoveTowards(transform.position, poziciaLobbies, rychlostPrePoziciu);
-            if (Vector3.Distance(transform.rotation.eulerAngles, rotaciaLobbies) >= 1f)
+            if (Quaternion.Angle(transform.rotation, Quaternion.Euler(rotaciaLobbies)) >= 0.1f)
                 transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.Euler(rotaciaLobbies), rychlostPreRotaciu);
             if (Vector3.Distance(transform.position, poziciaLobbies) < 0.1f && Quaternion.Angle(transform.rotation, Quaternion.Euler(rotaciaLobbies)) < 0.1f)
             {

@@ -301,9 +301,11 @@ public class LobbyPlayerList : MonoBehaviour, ILobbyListener
 
 		Users.Remove (member.Username);
 		user.DestroyMe ();
-		// Frees one slot index; views already placed keep their slots, so a leaving member in the
-		// middle can make the next join share a slot.
+		// Frees one slot index; the view in the last taken slot moves into the freed one, so the
+		// next join gets a free slot.
 		positionIndex--;
+		foreach (var u in Users.Values)
+			if (u.transform.parent == playerList.GetChild (positionIndex)) u.transform.SetParent (user.transform.parent, false);
 	}
 
 	public virtual void OnLobbyLeft()

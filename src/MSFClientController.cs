@@ -436,6 +436,7 @@ public class MSFClientController : MonoBehaviour
             {
                 Logger.Error("Not success request game. [" + response + "]");
                 Msf.Events.Fire(Msf.EventNames.ShowDialogBox, DialogBoxData.CreateError("Join queue failed"));
+                GoToStateBetweenGames();
             }
             else {
                 cancelButton.interactable = true;
@@ -572,8 +573,14 @@ public class MSFClientController : MonoBehaviour
 
         Logger.Error("Failed to connect to game server");
         clientState = ClientState.FailedToConnectToGameServer;
-        // Drops the socket without removing its event handlers. A late Disconnected from that
-        // socket would then call GoToStateDisconnectedFromGameServer with a null socket.
+        // The socket is unsubscribed before Disconnect, so a late Connected or Disconnected from it
+        // changes no state.
+        if (gameServerSocket != null)
+        {
+            gameServerSocket.Connected -= GoToStateConnectedToGameServer;
+            gameServerSocket.Disconnected -= GoToStateDisconnectedFromGameServer;
+            gameServerSocket.Disconnect();
+        }
         gameServerSocket = null;
 
         LobbyPanelManager.singleton.ShowMenu();

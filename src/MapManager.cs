@@ -91,11 +91,12 @@ public class MapManager : MonoBehaviour
 	
 	
 	/// <summary>
-	/// Restarts the chain from hole 1; holes 1 to 18 load one by one, and step 19 loads the
+	/// Stops a running chain and restarts it from hole 1; holes 1 to 18 load one by one, and step 19 loads the
 	/// all-holes image.
 	/// </summary>
 	private void LoadHolePickerImages ()
 	{
+		StopCoroutine("LoadResource"); // the chain of the map chosen before
 		hole = 1;
 		LoadHoleButtonImg ();
 		LoadClipAsync ();

@@ -170,7 +170,8 @@ public class Menu3DButton : MonoBehaviour, IPointerClickHandler {
 
     /// <summary>
     /// Polls every 0.1 s with the camera animator disabled until the panel is one that can move to
-    /// the lobby; from Quit or Lobby it keeps looping and the animator stays off.
+    /// the lobby; from Quit it keeps looping and the animator stays off. From Lobby the move is
+    /// started again, so it ends with the animator on.
     /// </summary>
     public System.Collections.IEnumerator PockajNaStojatuPolohu() {
         bool mam = false;
@@ -180,7 +181,7 @@ public class Menu3DButton : MonoBehaviour, IPointerClickHandler {
 
             if (currentPanel == Panel.Duel || currentPanel == Panel.MainMenu || currentPanel == Panel.PlayMenu ||
                  currentPanel == Panel.Servers || currentPanel == Panel.Settings || currentPanel == Panel.Shop ||
-                 currentPanel == Panel.Statistics || currentPanel == Panel.Training) {
+                 currentPanel == Panel.Statistics || currentPanel == Panel.Training || currentPanel == Panel.Lobby) {
 
                 currentPanel = Panel.Lobby;
                 Kamera3DMenu.instance.GoToLobbyPosition();

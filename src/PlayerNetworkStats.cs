@@ -347,7 +347,7 @@ public partial class PlayerNetworkStats : NetworkBehaviour
     public void CmdFindScorePosition()
     {
         var stopLoop = false;
-        var newIndex = -1;
+        var newIndex = playerScoreBoard.transform.GetSiblingIndex();
         var index = playerScoreBoard.transform.GetSiblingIndex();
         index--;
         var score = 0;

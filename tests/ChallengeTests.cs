@@ -22,9 +22,9 @@ public class ChallengeTests : GameTest
         bob = User(B);
         foreach (var op in new[] { ChallengeFriend, ChallengeAccept, ChallengeFailed, ChallengeCanceled, InviteFriend, GameServerMatchDetails, ChangeUserStatus })
             bob.Connection.SetHandler((short)op, got.Add);
-        var f = new FriendsPacket { Friend1 = B, Friend2 = A };
-        Assert.Equal(ResponseStatus.Success, Ask(bob, (short)SendFriendRequest, f).status);
-        Assert.Equal(ResponseStatus.Success, Ask(bob, (short)AcceptFriendRequest, f).status);
+        Assert.Equal(ResponseStatus.Success, Ask(bob, (short)SendFriendRequest, new FriendsPacket { Friend1 = B, Friend2 = A }).status);
+        Assert.True(Until(() => ClientFriendsController.singleton.requestParent.GetComponentInChildren<RequestElement>() != null));
+        ClientFriendsController.singleton.requestParent.GetComponentInChildren<RequestElement>().OnAcceptClick();
         Assert.True(Until(() => Row() != null));
     }
 

@@ -183,6 +183,7 @@ public class FriendsTests : GameTest
         Assert.True(Until(() => Friends().Count == 2));
         Assert.Equal(new[] { Zed, Amy }, Friends());
 
+        Ask(zed, (short)MessageCodeMsf.ChangeUserStatus, new FriendPacket { Username = Zed, Status = FriendStatus.Online }); // the same one
         Ask(zed, (short)MessageCodeMsf.ChangeUserStatus, new FriendPacket { Username = Zed, Status = FriendStatus.InGame });
         Assert.True(Until(() => Row(Zed).status == FriendStatus.InGame));
         Assert.Equal(new[] { Zed, Amy }, Friends());
@@ -242,6 +243,29 @@ public class FriendsTests : GameTest
         Assert.Equal((ResponseStatus.Failed, "Friend reques does not exist!"), Send(bob, MessageCodeMsf.DeclineFriendRequest, Cid, Bob));
         Assert.Equal((ResponseStatus.Failed, "You already sent friend request or you are already friends!"),
             Send(bob, MessageCodeMsf.SendFriendRequest, Bob, Bob));
+    }
+
+    [Fact]
+    public void RequestsNamingAnotherUserAreRefused()
+    {
+        Master();
+        Befriend(Cid, Zed);
+        Sql("INSERT INTO friend_requests VALUES (@a,@b)", Amy, Cid);
+        var bob = User(Bob); var cid = User(Cid); var zed = User(Zed);
+        var no = (ResponseStatus.Unauthorized, "You can only do this for your own account");
+        Assert.Equal(no, Send(bob, MessageCodeMsf.RemoveFriend, Cid, Zed));
+        Assert.Equal(no, Send(bob, MessageCodeMsf.DeclineFriendRequest, Amy, Cid));
+        var (s, r) = Ask(bob, (short)MessageCodeMsf.ChangeUserStatus, new FriendPacket { Username = Cid, Status = FriendStatus.Offline });
+        Assert.Equal(no, (s, r.AsString()));
+        (s, r) = Ask(bob, (short)MessageCodeMsf.ChallengeAccept, new ChallengePacket { UserFrom = Cid, UserTo = Zed });
+        Assert.Equal(no, (s, r.AsString()));
+        List<FriendPacket> list = null;
+        ResponseStatus other = ResponseStatus.Default;
+        bob.Connection.SendMessage(MessageHelper.Create((short)MessageCodeMsf.GetFriends, Zed), (st, _) => other = st);
+        zed.Connection.SendMessage(MessageHelper.Create((short)MessageCodeMsf.GetFriends, Zed), (st, res) => list = new List<FriendPacket>().FromBytes(res.AsBytes()));
+        Assert.True(Until(() => list != null && other == ResponseStatus.Unauthorized));
+        Assert.Equal(FriendStatus.Online, list.Single(f => f.Username == Cid).Status);
+        Assert.Equal(ResponseStatus.Success, Send(cid, MessageCodeMsf.DeclineFriendRequest, Amy, Cid).Item1);
     }
 
     [Fact]

@@ -144,9 +144,11 @@ public class LobbyTests : GameTest, System.IDisposable
     public void RoomShowsMembersReadinessBallsAndBackLeaves()
     {
         Master(); Client("B6Ann");
+        Kamera3DMenu.instance.transform.rotation = Quaternion.Euler(0, 5.5f, 0); // a last step under 1 degree
         var lobby = Create("B6 room");
         var bob = UserIn("B6Bob", lobby);
         Assert.Equal(Room.playerList.GetChild(0), Seat("B6Bob").transform.parent);
+        var cid = UserIn("B6Cid", lobby);
         bool set = false;
         bob.Lobbies.SetMyProperties(new Dictionary<string, string> { { LobbyInfo.BALL_INDEX_PROPERTY, "1" } }, (ok, e) => set = ok);
         Assert.True(Until(() => set && Seat("B6Bob").ballIndex == 1));
@@ -156,6 +158,11 @@ public class LobbyTests : GameTest, System.IDisposable
         Assert.Same(Seat("B6Ann").statusReady, Seat("B6Ann").statusIndicator.sprite);
         bob.Lobbies.LastJoinedLobby.Leave();
         Assert.True(Until(() => Seat("B6Bob") == null));
+        bob.Lobbies.JoinLobby(lobby.Id, (l, e) => { });
+        Assert.True(Until(() => Seat("B6Bob") != null));
+        Assert.NotSame(Seat("B6Cid").transform.parent, Seat("B6Bob").transform.parent);
+        bob.Connection.Disconnect(); cid.Connection.Disconnect();
+        Assert.True(Until(() => Seat("B6Bob") == null && Seat("B6Cid") == null));
         Assert.True(Until(() => Menu3DButton.currentPanel == Menu3DButton.Panel.Lobby));
         Room.backButton.OnClick.Invoke();
         Assert.True(Until(() => Menu3DButton.currentPanel == Menu3DButton.Panel.PlayMenu));

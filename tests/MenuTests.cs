@@ -179,6 +179,7 @@ public class MenuTests : GameTest
         var maps = MapManager.singleton;
         Press("MapButtonDuel");
         Assert.True(maps.mapPanel.activeSelf);
+        Press("Map1"); Press("MapButtonDuel"); Press("Map0"); Press("MapButtonDuel"); // chosen again while loading
         Press("Map1");
         var map1 = maps.mapParent.GetChild(1).GetComponent<Image>().sprite;
         Assert.Equal((1, false, map1, map1), (maps.currentlySelectedMap, maps.mapPanel.activeSelf, maps.lobbyImg.sprite, maps.mapButtonImg[1].sprite));
@@ -186,7 +187,7 @@ public class MenuTests : GameTest
         var hole = maps.holePickersParent[0];
         Assert.NotEqual("Icons/holes/level1/levelAll", hole.GetChild(18).GetComponent<Image>().sprite.name); // one by one
         Assert.True(Until(() => hole.GetChild(18).GetComponent<Image>().sprite.name == "Icons/holes/level1/levelAll"));
-        Assert.Equal("Icons/holes/level1/level5", hole.GetChild(4).GetComponent<Image>().sprite.name);
+        Assert.Equal(Enumerable.Range(1, 18).Select(i => "Icons/holes/level1/level" + i), Enumerable.Range(0, 18).Select(i => hole.GetChild(i).GetComponent<Image>().sprite.name));
         var stars = hole.GetChild(4).Find("Stars");
         Assert.Equal(new[] { "fullStar", "fullStar", "emptyStar" }, stars.Cast<Transform>().Select(s => s.GetComponent<Image>().sprite.name));
 
