@@ -26,7 +26,7 @@ public class FruitTriggerEnter : NetworkBehaviour
         {
             // The object is destroyed through a player command, so the destruction goes through
             // the player's network object.
-            player.CallCmdDestroyObject(col.transform.gameObject);
+            player.CmdDestroyObject(col.transform.gameObject);
             player.playerNetworkStats.FruitHited();
         }
     }

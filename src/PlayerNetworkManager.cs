@@ -61,13 +61,8 @@ public class PlayerNetworkManager : NetworkBehaviour
         GetComponent<PlayerSyncPosition>().ResetBallToLastPosition();
     }
 
-    public void CallCmdDestroyObject(GameObject go)
-    {
-        CmdDestroyObject(go);
-    }
-
     [Command]
-    void CmdDestroyObject(GameObject go)
+    public void CmdDestroyObject(GameObject go)
     {
         NetworkServer.Destroy(go);
     }
