@@ -49,14 +49,14 @@ public class CameraFollow : MonoBehaviour {
     private float Angle2D(float x1, float y1, float x2, float y2)
     {
         // Constant converts radians to degrees.
-        return Mathf.Atan2(y2 - y1, x2 - x1) * 57.29578f;
+        return Mathf.Atan2(y2 - y1, x2 - x1) * Mathf.Rad2Deg;
     }
 
     public void CameraRotation(float xvalue, float yvalue)
     {
         // Degrees-to-radians constant times sensitivity; the default 50 gives 5.
-        float xMovement = xvalue * 0.017453292f * CameraSensitivityControl.GetSetnsitivity();
-        float yMovement = yvalue * 0.017453292f * CameraSensitivityControl.GetSetnsitivity();
+        float xMovement = xvalue * Mathf.Deg2Rad * CameraSensitivityControl.GetSetnsitivity();
+        float yMovement = yvalue * Mathf.Deg2Rad * CameraSensitivityControl.GetSetnsitivity();
         transform.RotateAround(ball.position, transform.up, -xMovement);
         this.RotateYWithCheck(yMovement);
         offset = transform.position - ball.position;
@@ -76,8 +76,7 @@ public class CameraFollow : MonoBehaviour {
     {
         Vector3 storePos = transform.position;
         transform.RotateAround(ball.position, transform.right, rotation);
-        Vector3 ballPos = ball.position;
-        if (Vector2.Distance(new Vector2(ballPos.x, ball.position.z), new Vector2(transform.position.x, transform.position.z)) < 3f)
+        if (Vector2.Distance(new Vector2(ball.position.x, ball.position.z), new Vector2(transform.position.x, transform.position.z)) < 3f)
         {
             transform.position = storePos;
         }

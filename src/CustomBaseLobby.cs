@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 public class CustomBaseLobby : BaseLobby
 {
-    private const short KickMemberOpCode = 32073;
+    private const short KickMemberOpCode = MsfMessageTypes.MemberKicked;
 
     public CustomBaseLobby(int lobbyId, IEnumerable<LobbyTeam> teams, LobbiesModule module, LobbyConfig config) : base(lobbyId, teams, module, config)
     {

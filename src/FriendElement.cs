@@ -123,20 +123,20 @@ public class FriendElement : MonoBehaviour
 
         // The status value dropped, so the row can only move toward the end of the list; it scans
         // forward past rows with a higher status, then past names that sort earlier.
-        if ((int)(actualStatus - previousStatus) < 0)
+        if (actualStatus - previousStatus < 0)
         {
             index = transform.GetSiblingIndex();
             Transform parent = transform.parent;
 
             // Scanning starts one slot past this row, unless it is already the last one.
             index = (index + 1) != parent.childCount ? index + 1 : index;
-            for (; index < parent.childCount && (int)parent.GetChild(index).GetComponent<FriendElement>().status > (int)actualStatus; index++) ;
+            for (; index < parent.childCount && parent.GetChild(index).GetComponent<FriendElement>().status > actualStatus; index++) ;
             for (; index < parent.childCount && parent.GetChild(index).GetComponent<FriendElement>().status == actualStatus && parent.GetChild(index).GetComponent<FriendElement>().username.CompareTo(username) < 0; index++) ;
             // Steps back one, because this row's own removal shifts the later siblings down by
             // one.
             index--;
         }
-        else if ((int)(actualStatus - previousStatus) == 0)
+        else if (actualStatus - previousStatus == 0)
         {
             // Same status: only the name order can change, so it scans backward past names that
             // sort later.
@@ -157,7 +157,7 @@ public class FriendElement : MonoBehaviour
             index = (index != 0) ? index - 1 : index;
             // The status value rose, so the row moves toward the front, past rows with a lower
             // status and then past names that sort later.
-            for (; index >= 0 && (int)parent.GetChild(index).GetComponent<FriendElement>().status < (int)actualStatus; index--) ;
+            for (; index >= 0 && parent.GetChild(index).GetComponent<FriendElement>().status < actualStatus; index--) ;
             for (; index >= 0 && parent.GetChild(index).GetComponent<FriendElement>().status == actualStatus && parent.GetChild(index).GetComponent<FriendElement>().username.CompareTo(username) > 0; index--) ;
             index++;
         }

@@ -318,11 +318,8 @@ public class LobbyPlayerList : MonoBehaviour, ILobbyListener
 
 	public virtual void OnMasterChanged (string masterUsername)
 	{
-		LobbyPlayer user;
-
-		foreach (var u in Users.Values)
+		foreach (var user in Users.Values)
 		{
-			user = u;
 			// Each view gets its host flag; kick is enabled on the others only when the local user
 			// is the host.
 			user.SetMaster(user.RawData.Username == masterUsername, masterUsername == CurrentUser && !user.IsCurrentPlayer);

@@ -47,7 +47,6 @@ public class ServerStarter : BasicsMsfStarterUi
         ediciePocet = int.Parse(edicie.text);
         matchmaker.PlayersPerMatch = hraciPocet;
         matchmaker.pocetEdicii = ediciePocet;
-        MasterServerBehaviour prototypeMaster = FindObjectOfType<MasterServerBehaviour>();
-        prototypeMaster.StartServer(int.Parse(Port.text));
+        FindObjectOfType<MasterServerBehaviour>().StartServer(int.Parse(Port.text));
     }
 }

@@ -213,7 +213,7 @@ public class TrainingTests : GameTest
         Input.SetMouse(true, new Vector2(110, 100)); EngineLoop.Frame();
         Input.SetMouse(false, new Vector2(110, 100)); EngineLoop.Frame();
         var after = Cam.transform.position - Ball.position;
-        Assert.Equal(10 * 0.017453292f * 10, Mathf.Acos(Vector3.Dot(before.normalized, after.normalized)) * Mathf.Rad2Deg, 1); // 10 px, sensitivity 10
+        Assert.Equal(10 * Mathf.Deg2Rad * 10, Mathf.Acos(Vector3.Dot(before.normalized, after.normalized)) * Mathf.Rad2Deg, 1); // 10 px, sensitivity 10
         Assert.Equal(0, Me.totalStrokes[0]);
         GUIReferences.cameraButton.onClick.Invoke();
         var sc = Object.FindObjectOfType<SceneCameraScript>();

@@ -204,7 +204,7 @@ namespace UnityEngine
         internal static Object Clone(Object o, Transform parent, bool stay, Action<GameObject> place)
         {
             var src = o as GameObject ?? (o as Component)?.gameObject;
-            if (src is null) { var d = o.Dup(); return d; }
+            if (src is null) return o.Dup();
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var root = Tree(src, map);
             foreach (var kv in map.ToList()) Copy(kv.Key, kv.Value, map);

@@ -192,7 +192,7 @@ namespace UnityEngine
 
     public static class Mathf
     {
-        public const float Deg2Rad = M.PI / 180, Rad2Deg = 180 / M.PI;
+        public const float Deg2Rad = M.PI / 180, Rad2Deg = 1F / Deg2Rad;
         public static int Abs(int i) => Math.Abs(i);
         public static float Acos(float f) => M.Acos(f);
         public static float Atan2(float y, float x) => M.Atan2(y, x);
