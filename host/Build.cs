@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 // "Make a GameObject with a component under a parent": what a scene file holds, written in code.
 // Roots stay inactive until Activate(), so every reference is set before Awake runs, as in a loaded scene.
-public static class B
+public static class Build
 {
     static readonly List<GameObject> roots = new List<GameObject>();
 

@@ -148,7 +148,7 @@ public static partial class Scenes
     // One course: map m, hole h. Ball start, hole, fruits, axe, cage, scene camera and the network manager.
     static void BuildLevel(int map, int hole)
     {
-        var course = B.Go("Level" + map + "_Hole" + hole);
+        var course = Build.Go("Level" + map + "_Hole" + hole);
         var t = course.transform;
         var floor = t.Go("Draha");
         floor.tag = "Draha";
@@ -187,13 +187,13 @@ public static partial class Scenes
         sc.ohranicujuciCollider = bounds;
 
         NetworkManager();
-        B.Activate();
+        Build.Activate();
     }
 
     // Kept across loads (UnetNetworkManager); the menu has one for training, a level its own when loaded alone.
     static UnetNetworkManager NetworkManager()
     {
-        var nm = B.Go("NetworkManager").AddComponent<UnetNetworkManager>();
+        var nm = Build.Go("NetworkManager").AddComponent<UnetNetworkManager>();
         nm.playerPrefab = GamePrefabs.Player(nm.transform.Holder());
         return nm;
     }

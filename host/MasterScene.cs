@@ -11,7 +11,7 @@ public static partial class Scenes
     public static GameObject BuildMaster()
     {
         int port = Port;
-        var root = B.Go("MasterServer");
+        var root = Build.Go("MasterServer");
         var t = root.transform;
         MasterServer = root.AddComponent<MasterServerBehaviour>();
         var auth = t.Add<AuthModule>("AuthModule");
@@ -32,7 +32,7 @@ public static partial class Scenes
         Starter.Port = s.Input("Port", port.ToString());
         Starter.StartMasterButton = s.Btn("StartMasterButton");
         Object.DontDestroyOnLoad(root);
-        B.Activate();
+        Build.Activate();
         EngineLoop.Frame();
         Starter.StartMasterButton.onClick.Invoke();
         return root;

@@ -86,7 +86,7 @@ public static partial class Scenes
     static void BuildMenu()
     {
         // --- the 3D menu: kept with the controller (DontDestroyOnLoad), camera hidden in game ---
-        var root = MenuRoot = B.Go("MSFClientController");
+        var root = MenuRoot = Build.Go("MSFClientController");
         var c = root.AddComponent<MSFClientController>();
         c.ServerPort = Port;
         var r = root.transform;
@@ -102,7 +102,7 @@ public static partial class Scenes
         k.rychlostPreRotaciu = 5f;
         c.menuCamera = cam;
 
-        var shopRoot = B.Go("Shop");
+        var shopRoot = Build.Go("Shop");
         var shop = shopRoot.AddComponent<ShopManager>();
         shopRoot.AddComponent<FruitsOnEnable>();
         k.canvasBalls = shopRoot.transform.Add<Canvas>("CanvasBalls");
@@ -155,8 +155,8 @@ public static partial class Scenes
         seat.playerName = st.Add<TextMesh>("Name");
         seat.masterIcon = st.Go("MasterIcon");
         seat.statusIndicator = st.Add<SpriteRenderer>("Status");
-        seat.statusReady = B.Sp("statusReady");
-        seat.statusNotReady = B.Sp("statusNotReady");
+        seat.statusReady = Build.Sp("statusReady");
+        seat.statusNotReady = Build.Sp("statusNotReady");
         seat.popupButtons = st.Go("PopupButtons", false);
         seat.removePlayerButton = seat.popupButtons.transform.Add<OnPointerUp>("Kick");
         seat.addFriendButton = seat.popupButtons.transform.Add<OnPointerUp>("AddFriend");
@@ -172,7 +172,7 @@ public static partial class Scenes
         lobby.userPrefab = seat.gameObject;
 
         // --- the 2D menu: one canvas kept across loads (MainCanvasScript) ---
-        var canvas = B.Go("MainCanvas");
+        var canvas = Build.Go("MainCanvas");
         canvas.AddComponent<Canvas>();
         canvas.AddComponent<MainCanvasScript>();
         canvas.AddComponent<GraphicSettings>();
@@ -213,8 +213,8 @@ public static partial class Scenes
         maps.mapButtonImg = new[] { mt.Img("MapButtonDuel"), mt.Img("MapButtonCreate") };
         foreach (var mb in maps.mapButtonImg) mb.gameObject.AddComponent<Button>().onClick.AddListener(() => maps.ShowMapPanel(true));
         mt.Btn("LeaderboardButton", main.ZobrazLeaderboard);
-        var full = B.Sp("fullStar");
-        var empty = B.Sp("emptyStar");
+        var full = Build.Sp("fullStar");
+        var empty = Build.Sp("emptyStar");
         maps.holePickersParent = new[] { HolePicker(mt, "HolesTraining", full, empty), HolePicker(mt, "HolesCreate", full, empty) };
         maps.holePickersBtn = new[] { mt.Img("HoleButtonCreate") };
         var hb = mt.Add<HoleButtonOnEnable>("HoleButtonTraining");
@@ -264,7 +264,7 @@ public static partial class Scenes
         row.Name = rt.Txt("Name");
         row.Players = rt.Txt("Players");
         row.JoinButton = rt.Btn("JoinButton");
-        row.UnknownMapSprite = B.Sp("unknownMap");
+        row.UnknownMapSprite = Build.Sp("unknownMap");
         list.ItemPrefab = row.gameObject;
 
         lobby.lobbyName = mt.Txt("LobbyName", "Lobby");
@@ -326,8 +326,8 @@ public static partial class Scenes
         sens.slider.onValueChanged.AddListener(sens.OnSensitivityChanged);
         var mute = settings.Add<SoundMute>("SoundMute");
         mute.buttonImage = mute.gameObject.AddComponent<Image>();
-        mute.mutedSprite = B.Sp("muted");
-        mute.unMutedSprite = B.Sp("unmuted");
+        mute.mutedSprite = Build.Sp("muted");
+        mute.unMutedSprite = Build.Sp("unmuted");
         mute.gameObject.AddComponent<Button>().onClick.AddListener(mute.MuteSoundClick);
         var sh = settings.Add<SliderHandler>("Quality");
         sh.slider = sh.transform.Add<Slider>("Slider");
@@ -339,13 +339,13 @@ public static partial class Scenes
         // the canvas first: the dialog and loading UI subscribe before the controller connects
         canvas.SetActive(true);
         shopRoot.SetActive(true);
-        B.Activate();
+        Build.Activate();
     }
 
     // The connection scene: what the client needs between the menu and the match.
     static void BuildConnection()
     {
-        B.Go("Camera").AddComponent<Camera>();
-        B.Activate();
+        Build.Go("Camera").AddComponent<Camera>();
+        Build.Activate();
     }
 }

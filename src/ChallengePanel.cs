@@ -36,7 +36,7 @@ public class ChallengePanel : MonoBehaviour
 
     public void CancelChallenge()
     {
-        var msg = Msf.Create.Message((short)MessageOpCodes.DeclineChallenge, packet);
+        var msg = Msf.Create.Message((short)MessageOpCodes.CancelChallenge, packet);
 
         // The waiting panel only closes on success; on failure the challenge is left open and an
         // error dialog is shown.

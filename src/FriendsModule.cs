@@ -126,8 +126,8 @@ public class FriendsModule : ServerModuleBehaviour {
       if (authModule.IsUserLoggedIn(invitePacket.UserTo))
       {
         // Let him know that he was invited
-        IMessage challengeMessage = Msf.Create.Message((short)MessageCodeMsf.InviteFriend, invitePacket);
-        authModule.GetLoggedInUser(invitePacket.UserTo).Peer.SendMessage(challengeMessage, DeliveryMethod.ReliableSequenced);
+        IMessage inviteMessage = Msf.Create.Message((short)MessageCodeMsf.InviteFriend, invitePacket);
+        authModule.GetLoggedInUser(invitePacket.UserTo).Peer.SendMessage(inviteMessage, DeliveryMethod.ReliableSequenced);
         // Cool beans, the invite was sent successfully
         message.Respond(ResponseStatus.Success);
 

@@ -57,9 +57,9 @@ public class HoleButtonOnEnable : MonoBehaviour {
             }
     }
 
-    public void ChangeImg (Image sprite)
+    public void ChangeImg (Image image)
     {
-        img.sprite = sprite.sprite;
+        img.sprite = image.sprite;
     }
 
 }

@@ -14,9 +14,9 @@ public class HoleElementInit : MonoBehaviour {
     {
         // The PlayerPrefs key is built from the map and the hole, where the hole is the parent's
         // sibling index plus one; missing keys read as 0, meaning no stars.
-        string index = "Level" + MapManager.singleton.currentlySelectedMap + "_Hole" + (transform.parent.GetSiblingIndex() + 1);
+        string key = "Level" + MapManager.singleton.currentlySelectedMap + "_Hole" + (transform.parent.GetSiblingIndex() + 1);
 
-        int najlepsi = PlayerPrefs.GetInt(index);
+        int najlepsi = PlayerPrefs.GetInt(key);
         
         // Fills the first N of three star images, where N is the saved best rating.
         for (int i = 0; i < 3; i++)

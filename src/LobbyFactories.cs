@@ -13,7 +13,7 @@ public class LobbyFactories
     public static ILobby Classic(LobbiesModule module, Dictionary<string, string> properties, Barebones.Networking.IPeer creator)
     {
         // A single team of 2 to 6 players; the game starts on its own once every member is ready.
-        var red = new LobbyTeam("Team")
+        var team = new LobbyTeam("Team")
         {
             MaxPlayers = 6,
             MinPlayers = 2
@@ -29,7 +29,7 @@ public class LobbyFactories
             AllowPlayersChangeLobbyProperties = false
         };
 
-        var lobby = new CustomBaseLobby(module.GenerateLobbyId(), new[] { red }, module, lobbyParams)
+        var lobby = new CustomBaseLobby(module.GenerateLobbyId(), new[] { team }, module, lobbyParams)
         {
             Name = ExtractLobbyName(properties)
         };

@@ -122,10 +122,10 @@ public class LobbyPlayer : MonoBehaviour
 
 		// Reading .material gives this renderer its own material instance, so changing the colour
 		// does not change other players' trails.
-		var lineRenderer = GetComponent<LineRenderer>().material;
+		var trailMaterial = GetComponent<LineRenderer>().material;
 
-		lineRenderer.mainTexture = trailTexture;
-		lineRenderer.color = trailColor;
+		trailMaterial.mainTexture = trailTexture;
+		trailMaterial.color = trailColor;
 
 	}
 
@@ -140,10 +140,10 @@ public class LobbyPlayer : MonoBehaviour
 		var ballTexture = ballInit.GetBallTexture();
 		var ballColor = ballInit.GetBallColor();
 
-		var ballRenderer = GetComponent<MeshRenderer>().material;
+		var ballMaterial = GetComponent<MeshRenderer>().material;
 
-		ballRenderer.mainTexture = ballTexture;
-		ballRenderer.color = ballColor;
+		ballMaterial.mainTexture = ballTexture;
+		ballMaterial.color = ballColor;
 
 	}
 

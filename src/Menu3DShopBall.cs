@@ -18,12 +18,12 @@ public class Menu3DShopBall : MonoBehaviour {
         ShopManager.singleton.ball = this;
     }
 
-    public void SetTrailTexture(Texture text) {
-        lr.material.mainTexture = text;
+    public void SetTrailTexture(Texture texture) {
+        lr.material.mainTexture = texture;
     }
 
-    public void SetBallTexture(Texture text) {
-        this.gameObject.GetComponent<Renderer>().material.mainTexture = text;
+    public void SetBallTexture(Texture texture) {
+        this.gameObject.GetComponent<Renderer>().material.mainTexture = texture;
     }
 
     internal void SetBallColor(Color c) {

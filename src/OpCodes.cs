@@ -23,7 +23,7 @@ public enum MsfOpCodes : short
     LobbyInvite = MessageCodeMsf.InviteFriend, KickMemberFromLobby = MessageCodeMsf.KickMemberFromLobby
 }
 
-public enum MessageOpCodes : short { DeclineChallenge = MessageCodeMsf.ChallengeCanceled }
+public enum MessageOpCodes : short { CancelChallenge = MessageCodeMsf.ChallengeCanceled }
 
 public static class MsfMessageTypes
 {
