@@ -2,7 +2,8 @@ using Barebones.MasterServer;
 using UnityEngine;
 using UnityEngine.UI;
 
-// The menu's panels whose scripts came with this wave (C1's managers, B's dialog and loading UI).
+// The menu's smaller panels: reward, fruit, statistics, unlock, waiting and challenge panels, queue and random
+// toggles, popups, request rows, and the framework's dialog and loading UI.
 public static partial class Scenes
 {
     static void Wire(DailyRewardManager reward, CurrencyManager currency, StatisticsManager stats,

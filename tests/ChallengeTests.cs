@@ -7,10 +7,10 @@ using UnityEngine.UI;
 using Xunit;
 using static MessageCodeMsf;
 
-// Challenges and lobby invites: the menu client is C5Alice, her friend C5Bob a driven socket.
+// Challenges and lobby invites: the menu client is ChallengeAlice, her friend ChallengeBob a driven socket.
 public class ChallengeTests : GameTest
 {
-    const string A = "C5Alice", B = "C5Bob";
+    const string A = "ChallengeAlice", B = "ChallengeBob";
     MsfClient bob;
     readonly List<IIncommingMessage> got = new List<IIncommingMessage>();
 
@@ -44,7 +44,7 @@ public class ChallengeTests : GameTest
     int BobsLobby()
     {
         JoinedLobby lobby = null;
-        bob.Lobbies.CreateAndJoin(LobbyFactories.CLASSIC_LOBBY, new Dictionary<string, string> { { MsfDictKeys.LobbyName, "C5Room" } }, (l, e) => lobby = l);
+        bob.Lobbies.CreateAndJoin(LobbyFactories.CLASSIC_LOBBY, new Dictionary<string, string> { { MsfDictKeys.LobbyName, "ChallengeRoom" } }, (l, e) => lobby = l);
         Assert.True(Until(() => lobby != null));
         return lobby.Id;
     }
@@ -191,14 +191,14 @@ public class ChallengeTests : GameTest
         LobbyPanelManager.singleton.dialogBox.Close();
 
         int id = BobsLobby();
-        Ask(bob, (short)InviteFriend, new LobbyInvitePacket { UserFrom = B, UserTo = A, LobbyID = id, LobbyName = "C5Room" });
-        Assert.True(Until(() => Popup.text.text == B + " invites you to lobby C5Room"));
+        Ask(bob, (short)InviteFriend, new LobbyInvitePacket { UserFrom = B, UserTo = A, LobbyID = id, LobbyName = "ChallengeRoom" });
+        Assert.True(Until(() => Popup.text.text == B + " invites you to lobby ChallengeRoom"));
         Click(Popup.popup.transform, "AcceptButton");
         Assert.True(Until(() => Msf.Client.Lobbies.LastJoinedLobby?.Id == id));
 
         Row().OnInviteClick();
         var p = Got(InviteFriend).Deserialize(new LobbyInvitePacket());
-        Assert.Equal((A, B, id, "C5Room"), (p.UserFrom, p.UserTo, p.LobbyID, p.LobbyName));
+        Assert.Equal((A, B, id, "ChallengeRoom"), (p.UserFrom, p.UserTo, p.LobbyID, p.LobbyName));
         bob.Connection.Disconnect();
         Assert.True(Until(() => Row().status == FriendStatus.Offline));
         Row().OnInviteClick();

@@ -7,12 +7,12 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Friends: the menu client is F4Ann; the other users are driven sockets.
+// Friends: the menu client is FriendsAnn; the other users are driven sockets.
 public class FriendsTests : GameTest
 {
-    const string Ann = "F4Ann", Bob = "F4Bob", Cid = "F4Cid", Zed = "F4Zed", Amy = "F4Amy";
+    const string Ann = "FriendsAnn", Bob = "FriendsBob", Cid = "FriendsCid", Zed = "FriendsZed", Amy = "FriendsAmy";
 
-    public FriendsTests() { Forget(Ann, Bob, Cid, Zed, Amy, "F4Nobody"); }
+    public FriendsTests() { Forget(Ann, Bob, Cid, Zed, Amy, "FriendsNobody"); }
 
     static void Sql(string sql, string a, string b)
     {
@@ -88,7 +88,7 @@ public class FriendsTests : GameTest
         Assert.True(Until(() => got.Count == 1));
         foreach (var (name, refusal) in new[] { (Bob, "You already sent friend request or you are already friends!"),
                                                 (Cid, "You already sent friend request or you are already friends!"),
-                                                ("F4Nobody", "This user does not exist or has never played this game!") })
+                                                ("FriendsNobody", "This user does not exist or has never played this game!") })
         {
             AddByName(name);
             Assert.True(Until(() => Dialog.IsOpen));

@@ -4,7 +4,7 @@ using MySqlConnector;
 using UnityEngine;
 using Xunit;
 
-// Issue 3: connect, sign in and log in, offline play, version check, the statistics, the master's start panel.
+// Login: connect, sign in and log in, offline play, version check, the statistics, the master's start panel.
 public class LoginTests : GameTest
 {
     static DialogBoxUi Dialog => LobbyPanelManager.singleton.dialogBox;
@@ -16,14 +16,14 @@ public class LoginTests : GameTest
     [Fact]
     public void LoginCreatesTheAccountAndShowsTheOnlineMenu()
     {
-        Forget("L3Ann");
+        Forget("LoginAnn");
         Master();
-        var c = Client("L3Ann");
+        var c = Client("LoginAnn");
         Assert.True(Logged("Connecting to the server") && Logged("Logging in"));
         Assert.Equal("Online", ClientFriendsController.singleton.statusText.text);
         Assert.False(c.goOnlineButton.gameObject.activeSelf);
         Assert.DoesNotContain(c.onlineButtons, Greyed);
-        Assert.Equal("L3Ann", PlayerPrefs.GetString(PlayerPrefsConstants.USERNAME));
+        Assert.Equal("LoginAnn", PlayerPrefs.GetString(PlayerPrefsConstants.USERNAME));
         var s = c.statsManager;
         Assert.Equal(new[] { "0", "0", "1000", "1000", "1000" }, new[] { s.gamesText, s.wonText, s.elo1Text, s.elo9Text, s.elo18Text }.Select(t => t.text));
         Assert.False(LobbyPanelManager.singleton.loading.IsOpen);
@@ -34,18 +34,18 @@ public class LoginTests : GameTest
     [Fact]
     public void StatisticsButtonShowsTheStoredAccount()
     {
-        Forget("L3Cat");
+        Forget("LoginCat");
         Master();
-        Msf.Server.DbAccessors.GetAccessor<EloDbMySQL>().GetOrCreateAccount("L3Cat");
+        Msf.Server.DbAccessors.GetAccessor<EloDbMySQL>().GetOrCreateAccount("LoginCat");
         using (var db = new MySqlConnection("Server=127.0.0.1;Port=3306;Database=minigolf;User ID=minigolf;Password=minigolf"))
         {
             db.Open();
             var cmd = new MySqlCommand("UPDATE accounts SET total_games=@g, won_games=@w, elo1=@e1, elo9=@e9, elo18=@e18 WHERE username=@n", db);
-            foreach (var (k, v) in new (string, object)[] { ("@g", 4), ("@w", 1), ("@e1", 1010), ("@e9", 1020), ("@e18", 1030), ("@n", "L3Cat") })
+            foreach (var (k, v) in new (string, object)[] { ("@g", 4), ("@w", 1), ("@e1", 1010), ("@e9", 1020), ("@e18", 1030), ("@n", "LoginCat") })
                 cmd.Parameters.AddWithValue(k, v);
             cmd.ExecuteNonQuery();
         }
-        var s = Client("L3Cat").statsManager;
+        var s = Client("LoginCat").statsManager;
         Assert.False(s.panel.activeSelf);
         Object.FindObjectsOfType<Menu3DButton>().First(b => b.menuToHs).OnPointerClick(null);
         Assert.True(s.panel.activeSelf);
@@ -56,10 +56,10 @@ public class LoginTests : GameTest
     [Fact]
     public void NoInternetOffersRetryAndOfflinePlay()
     {
-        Forget("L3Dan");
+        Forget("LoginDan");
         Master();
         Application.internetReachability = NetworkReachability.NotReachable;
-        var c = Client("L3Dan", waitForLogin: false);
+        var c = Client("LoginDan", waitForLogin: false);
         Assert.True(Shows("No internet connection"));
         Assert.Equal("Retry", Buttons[0]);
         Dialog.Click(1);
@@ -91,14 +91,14 @@ public class LoginTests : GameTest
     [Fact]
     public void FailedLoginShowsTheErrorWithRetry()
     {
-        Forget("L3Eve");
+        Forget("LoginEve");
         Master();
-        var other = User("L3Eve");
-        Client("L3Eve", waitForLogin: false);
+        var other = User("LoginEve");
+        Client("LoginEve", waitForLogin: false);
         Assert.True(Shows("already logged in"));
         Assert.Equal("Retry", Buttons[0]);
         other.Connection.Disconnect();
-        Assert.True(Until(() => !Object.FindObjectOfType<AuthModule>().IsUserLoggedIn("L3Eve")));
+        Assert.True(Until(() => !Object.FindObjectOfType<AuthModule>().IsUserLoggedIn("LoginEve")));
         Dialog.Click(1);
         Assert.True(Online());
     }
@@ -107,9 +107,9 @@ public class LoginTests : GameTest
     [Fact]
     public void NoMasterRetriesThenOffersOfflinePlay()
     {
-        Forget("L3Fay");
-        PlayerPrefs.SetString(PlayerPrefsConstants.USERNAME, "L3Old");
-        var c = Client("L3Fay", waitForLogin: false);
+        Forget("LoginFay");
+        PlayerPrefs.SetString(PlayerPrefsConstants.USERNAME, "LoginOld");
+        var c = Client("LoginFay", waitForLogin: false);
         Assert.True(Until(() => Logged(Scenes.Port + "\" 2s")));
         EngineLoop.AdvanceClock(10);
         Assert.True(Shows("Can't connect to server"));
@@ -118,23 +118,23 @@ public class LoginTests : GameTest
         Assert.Equal("Offline", ClientFriendsController.singleton.statusText.text);
         Assert.All(c.onlineButtons, b => Assert.True(Greyed(b)));
         Assert.True(c.goOnlineButton.gameObject.activeSelf);
-        Assert.Equal("L3Old", ReklamySkript.uzivatelskeMeno);
+        Assert.Equal("LoginOld", ReklamySkript.uzivatelskeMeno);
         c.OnPlayClick();
         Assert.True(Shows("You have to go online in order to play!"));
         Dialog.Close();
         Master();
         c.goOnlineButton.onClick.Invoke();
         Assert.True(Online());
-        Assert.Equal("L3Fay", Msf.Client.Auth.AccountInfo.Username);
+        Assert.Equal("LoginFay", Msf.Client.Auth.AccountInfo.Username);
         Assert.False(c.goOnlineButton.gameObject.activeSelf);
     }
 
     [Fact]
     public void LostMasterOffersConnectOrOffline()
     {
-        Forget("L3Gus");
+        Forget("LoginGus");
         Master();
-        Client("L3Gus");
+        Client("LoginGus");
         MasterServerBehaviour.StopServer();
         Assert.True(Shows("Disconnected from server"));
         Assert.Equal(new[] { "Connect", "Play offline", null }, Buttons);
@@ -146,12 +146,12 @@ public class LoginTests : GameTest
     [Fact]
     public void AnotherMasterVersionAsksForUpdate()
     {
-        Forget("L3Hal");
+        Forget("LoginHal");
         Master();
         VersionChecker.version = 2f;
         try
         {
-            Client("L3Hal", waitForLogin: false);
+            Client("LoginHal", waitForLogin: false);
             Assert.True(Shows("A new version 1 is available"));
         }
         finally { VersionChecker.version = 1f; }

@@ -18,7 +18,7 @@ public class MenuTests : GameTest
         (under == null ? Get<Button>(path) : Get<Transform>(under).Find(path).GetComponent<Button>()).onClick.Invoke();
     static void Escape() { Input.PressKey(KeyCode.Escape); EngineLoop.Frame(); }
     static Animator Camera3D => Kamera3DMenu.instance.animator;
-    static void Menu() { Forget("M8Menu"); Client("M8Menu", false); }
+    static void Menu() { Forget("MenuAnn"); Client("MenuAnn", false); }
 
     static void Go(string button, string trigger, P panel)
     {
@@ -57,10 +57,10 @@ public class MenuTests : GameTest
     [Fact]
     public void OfflineGreysTheOnlineButtonsAndTheyDoNothing()
     {
-        Forget("M8Off");
+        Forget("MenuOff");
         Master();
         Application.internetReachability = NetworkReachability.NotReachable;
-        Client("M8Off", false);
+        Client("MenuOff", false);
         var box = LobbyPanelManager.singleton.dialogBox;
         Assert.True(Until(() => box.IsOpen));
         box.Click(2); // Play offline
@@ -210,9 +210,9 @@ public class MenuTests : GameTest
     [Fact]
     public void RandomToggleGoesIntoTheLobbyThatIsCreated()
     {
-        Forget("M8Rnd");
+        Forget("MenuRnd");
         Master();
-        Client("M8Rnd");
+        Client("MenuRnd");
         Get<Toggle>("Random").isOn = true;
         Press("CreateButton", "ServerList");
         Press("Window/CreateButton", "CreateServer");

@@ -12,13 +12,13 @@ public class QueueTests : GameTest
     MsfClient b;
     GameServerMatchDetailsPacket details;
 
-    // Master, the menu client Q7a and the driven user Q7b, who records the match details it gets.
+    // Master, the menu client QueueA and the driven user QueueB, who records the match details it gets.
     void Start()
     {
-        Forget("Q7a", "Q7b", "Q7c");
+        Forget("QueueA", "QueueB", "QueueC");
         Master();
-        c = Client("Q7a");
-        b = User("Q7b");
+        c = Client("QueueA");
+        b = User("QueueB");
         b.Connection.SetHandler(MsfMessageTypes.GameServerMatchDetails, m => details = m.Deserialize(new GameServerMatchDetailsPacket()));
     }
 
@@ -57,7 +57,7 @@ public class QueueTests : GameTest
 
     static IPeer MasterPeer(string name) => Object.FindObjectOfType<AuthModule>().GetLoggedInUser(name)?.Peer;
 
-    // Play in the menu, Q7b queues too, both connect to the stand-in and the game starts.
+    // Play in the menu, QueueB queues too, both connect to the stand-in and the game starts.
     GameServerStandIn Play(int holes)
     {
         details = null;
@@ -80,11 +80,11 @@ public class QueueTests : GameTest
         Assert.Equal(MatchType.Normal, details.Type);
         Assert.Equal("Match found", c.queueWaitingText.text);
         Assert.Equal(Scenes.Connection, SceneManager.GetActiveScene().name);
-        Assert.True(Until(() => Logged("'Q7a', count: 0, status: InGame")));
+        Assert.True(Until(() => Logged("'QueueA', count: 0, status: InGame")));
         int ads = ReklamySkript.interstitials;
-        server.EndGame("Q7a");
+        server.EndGame("QueueA");
         Assert.True(Until(() => State() == "BetweenGames" && SceneManager.GetActiveScene().name == Scenes.Menu
-            && Log.FindLastIndex(l => l.Contains("'Q7a', count: 0, status: Online")) > Log.FindIndex(l => l.Contains("status: InGame"))));
+            && Log.FindLastIndex(l => l.Contains("'QueueA', count: 0, status: Online")) > Log.FindIndex(l => l.Contains("status: InGame"))));
         Assert.Equal(ads + 1, ReklamySkript.interstitials);
         Assert.True(c.duelPanel.activeSelf && !c.waitingPanel.activeSelf);
         Assert.Equal(Menu3DButton.Panel.MainMenu, Menu3DButton.currentPanel);
@@ -101,12 +101,12 @@ public class QueueTests : GameTest
         Assert.Equal(ResponseStatus.Success, Send(b, MsfMessageTypes.JoinQueue, "18"));
         Assert.Empty(GameServerStandIn.running);
         Assert.Equal(ResponseStatus.Success, Send(b, MsfMessageTypes.JoinQueue, "9"));
-        Assert.Equal(new[] { "Q7a", "Q7b" }, GameServerStandIn.running.Single().Players);
+        Assert.Equal(new[] { "QueueA", "QueueB" }, GameServerStandIn.running.Single().Players);
         // one that disconnects leaves the queue
-        var d = User("Q7c");
+        var d = User("QueueC");
         Assert.Equal(ResponseStatus.Success, Send(d, MsfMessageTypes.JoinQueue, "1"));
         d.Connection.Disconnect();
-        Assert.True(Until(() => MasterPeer("Q7c") == null));
+        Assert.True(Until(() => MasterPeer("QueueC") == null));
         Assert.Equal(ResponseStatus.Success, Send(b, MsfMessageTypes.JoinQueue, "1"));
         Assert.Single(GameServerStandIn.running);
     }
@@ -157,7 +157,7 @@ public class QueueTests : GameTest
         l.Start();
         int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
         l.Stop();
-        MasterPeer("Q7a").SendMessage(MessageHelper.Create(MsfMessageTypes.GameServerMatchDetails,
+        MasterPeer("QueueA").SendMessage(MessageHelper.Create(MsfMessageTypes.GameServerMatchDetails,
             new GameServerMatchDetailsPacket { MachineId = "127.0.0.1", AssignedPort = port, GamePort = port, Type = MatchType.Normal }));
         Assert.True(Until(() => State() == "ConnectingToGameServer"));
         EngineLoop.AdvanceClock(15);
@@ -184,34 +184,34 @@ public class QueueTests : GameTest
     public void MatchEndRatesHoleCountsEloWithK32AndDraws()
     {
         Start();
-        Db("UPDATE accounts SET elo9 = @p0, elo1 = @p1 WHERE username = @p2", 1200, 1100, "Q7a");
-        Play(9).EndGame("Q7b");
+        Db("UPDATE accounts SET elo9 = @p0, elo1 = @p1 WHERE username = @p2", 1200, 1100, "QueueA");
+        Play(9).EndGame("QueueB");
         Assert.True(Until(() => c.statsManager.elo9Text.text == "1176"));
         Assert.Equal("0 (0%)", c.statsManager.wonText.text);
-        Assert.Equal(1024, Db("SELECT elo9 FROM accounts WHERE username = @p0", "Q7b"));
-        Assert.Equal(1, Db("SELECT won_games FROM accounts WHERE username = @p0", "Q7b"));
-        Assert.Equal(1000, Db("SELECT elo18 FROM accounts WHERE username = @p0", "Q7b"));
+        Assert.Equal(1024, Db("SELECT elo9 FROM accounts WHERE username = @p0", "QueueB"));
+        Assert.Equal(1, Db("SELECT won_games FROM accounts WHERE username = @p0", "QueueB"));
+        Assert.Equal(1000, Db("SELECT elo18 FROM accounts WHERE username = @p0", "QueueB"));
 
         Assert.True(Until(() => State() == "BetweenGames"));
         var server = Play(1);
         b.Connection.Disconnect();
-        Assert.True(Until(() => MasterPeer("Q7b") == null));
+        Assert.True(Until(() => MasterPeer("QueueB") == null));
         server.EndGame(null);
         Assert.True(Until(() => c.statsManager.elo1Text.text == "1096"));
         Assert.Equal("2", c.statsManager.gamesText.text);
-        Assert.Equal(1004, Db("SELECT elo1 FROM accounts WHERE username = @p0", "Q7b"));
-        Assert.Equal(2, Db("SELECT total_games FROM accounts WHERE username = @p0", "Q7b"));
+        Assert.Equal(1004, Db("SELECT elo1 FROM accounts WHERE username = @p0", "QueueB"));
+        Assert.Equal(2, Db("SELECT total_games FROM accounts WHERE username = @p0", "QueueB"));
     }
 
     [Fact]
     public void RatingUpdateForAnotherUserIsIgnored()
     {
         Start();
-        var peer = MasterPeer("Q7a");
-        peer.SendMessage(MessageHelper.Create(MsfMessageTypes.EloRatingUpdated, new EloRatingPacket { Username = "Q7b", Elo9 = 1500 }));
+        var peer = MasterPeer("QueueA");
+        peer.SendMessage(MessageHelper.Create(MsfMessageTypes.EloRatingUpdated, new EloRatingPacket { Username = "QueueB", Elo9 = 1500 }));
         Assert.True(Until(() => Logged("this packet is not for me")));
         Assert.Equal("1000", c.statsManager.elo9Text.text);
-        peer.SendMessage(MessageHelper.Create(MsfMessageTypes.EloRatingUpdated, new EloRatingPacket { Username = "Q7a", Elo9 = 1300, TotalGames = 3 }));
+        peer.SendMessage(MessageHelper.Create(MsfMessageTypes.EloRatingUpdated, new EloRatingPacket { Username = "QueueA", Elo9 = 1300, TotalGames = 3 }));
         Assert.True(Until(() => c.statsManager.elo9Text.text == "1300"));
         Assert.Equal("3", Msf.Client.Auth.AccountInfo.Properties[EloDbMySQL.TOTAL_GAMES]);
     }

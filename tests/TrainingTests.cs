@@ -19,9 +19,9 @@ public class TrainingTests : GameTest
 
     static void Menu()
     {
-        Forget("T9Ann");
+        Forget("TrainingAnn");
         Master();
-        Client("T9Ann");
+        Client("TrainingAnn");
     }
 
     static void Play(int map = 0, int startHole = 1, int holes = 18)
@@ -66,7 +66,7 @@ public class TrainingTests : GameTest
         Assert.True(setup.controls.activeSelf && setup.thisCamera.activeSelf && ButtonManagerScript.singleton.CompareTag("GUI"));
         Assert.False(MSFClientController.singleton.menuCamera.activeSelf);
         var row = References.playersScoreBoardParent.transform.GetChild(0);
-        Assert.Equal(("T9Ann", "T9Ann"), (row.Find("PlayerName").Find("PlayerNameText").GetComponent<Text>().text, Me.playerNameText.text));
+        Assert.Equal(("TrainingAnn", "TrainingAnn"), (row.Find("PlayerName").Find("PlayerNameText").GetComponent<Text>().text, Me.playerNameText.text));
         Assert.Equal((Color.red, start), (Me.ball.GetComponent<MeshRenderer>().material.color, Ball.position));
     }
 
@@ -186,7 +186,7 @@ public class TrainingTests : GameTest
         // another player's copy: watching it shows its camera and strokes
         var other = Object.Instantiate(UnetNetworkManager.sSingleton.playerPrefab).GetComponent<PlayerNetworkStats>();
         EngineLoop.Frame();
-        other.playerName = "T9Zed";
+        other.playerName = "TrainingZed";
         for (int i = 0; i < 19; i++) other.totalStrokes.Add(i == 0 ? 4 : 0);
         bm.NextPlayer();
         Assert.Equal((true, false, "4"), (other.GetComponent<PlayerNetworkSetup>().thisCamera.activeSelf, Cam.gameObject.activeSelf, GUIReferences.strokeText.GetComponent<Text>().text));
