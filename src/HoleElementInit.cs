@@ -14,7 +14,7 @@ public class HoleElementInit : MonoBehaviour {
     {
         // The PlayerPrefs key is built from the map and the hole, where the hole is the parent's
         // sibling index plus one; missing keys read as 0, meaning no stars.
-        string key = "Level" + MapManager.singleton.currentlySelectedMap + "_Hole" + (transform.parent.GetSiblingIndex() + 1);
+        string key = PlayerPrefsConstants.HoleStars(MapManager.singleton.currentlySelectedMap, transform.parent.GetSiblingIndex() + 1);
 
         int najlepsi = PlayerPrefs.GetInt(key);
         

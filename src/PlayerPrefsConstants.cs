@@ -9,7 +9,7 @@ public static class PlayerPrefsConstants
     public const string FRUITS = "Fruits";
     public const string DAILY_REWARD_DAY = "DailyRewardDay";
 
-    // The best stars of a hole, as HoleElementInit reads them.
+    // The best stars of a hole: PlayerNetworkManager writes them, HoleElementInit reads them.
     public static string HoleStars(int map, int hole)
     {
         return "Level" + map + "_Hole" + hole;
